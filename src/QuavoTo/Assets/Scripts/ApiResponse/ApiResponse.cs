@@ -1,0 +1,8 @@
+using UnityEngine;
+using MsgPack;
+
+namespace QuavoTo {
+	public class ApiResponse {
+		public ApiResponse() { }
+	}
+}
