@@ -492,7 +492,7 @@ namespace QuavoTo
                             for (int i = 0; i < ik.links.Length; ++i)
                             {
                                 IKLink link = ik.links[i];
-                                MMDModel.ikLink.LimitMode limitmode = (link.hasLimit ? MMDModel.ikLink.LimitMode.XYZ : MMDModel.ikLink.LimitMode.None);
+                                MMDModel.ikLink.LimitMode limitmode = (link.hasLimit ? MMDModel.ikLink.LimitMode.XYZ : MMDModel.ikLink.LimitMode.No);
                                 if(link.hasLimit)
                                 {
                                     const float eps = 0.001f;

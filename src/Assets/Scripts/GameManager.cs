@@ -5,6 +5,7 @@ using System.Linq;
 using System.IO;
 using UnityEngine;
 using MsgPack;
+using GameClient;
 
 using QuavoTo.V1;
 
@@ -1045,7 +1046,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 
 	public void EndGame()
 	{
-        SoundManager.Instance.StopBgm(0.3f);
+        AudioManager.Stop(AudioGroup.GroupType.BGM, 0.3f);
 
         if (EditorInteractManager.IsInEditorMode())
         {

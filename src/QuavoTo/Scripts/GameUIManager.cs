@@ -44,8 +44,8 @@ namespace QuavoTo
 
 		//게임 진행속도를 가속화/감속화 할 때 오브젝트에게 알림
 		//Object에 알림을 받을 스크립트를 넣어서 이것을 addlistener해주면 끝
-		public UnityEvent OnDramaAccelerateStops;
-		public UnityEvent OnDramaAccelerate;
+		public UnityEvent OnDramaAccelerateStops = new();
+		public UnityEvent OnDramaAccelerate = new();
 
 		private void Start()
 		{
@@ -259,7 +259,7 @@ namespace QuavoTo
 
 			if (!this.Loading)
 			{
-				this.Loading = GNUIManager.LoadUIBase<LoadingUI>(GAME_COMPONENT.LOADING_UI, wrap);
+				this.Loading = GNUIManager.LoadUIBase<LoadingUI>(GAME_COMPONENT.LOADING_UI, wrap) as LoadingUI;
 			}
 
 			if (!this.FadeScreen)

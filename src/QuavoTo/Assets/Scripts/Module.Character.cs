@@ -246,7 +246,7 @@ namespace QuavoTo
 								if (chara.location.ParseKey(n.Key, n.Value))
 									continue;
 								else if (n.Key == "time")
-									time = ParseFloat(n.Value);
+									time = ParseFloat(n.Value, 0);
 								else if (n.Key == "animation")
 									animation = n.Value;
 							}
@@ -292,7 +292,7 @@ namespace QuavoTo
 									resetIdle = true;
 								}
 								else if (n.Key == "count")
-									count = ParseInt(n.Value);
+									count = ParseInt(n.Value, 0);
 							}
 
 							chara.animationLoop = count == 0;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using QuavoTo.V1;
 
 namespace QuavoTo
 {
@@ -30,7 +31,7 @@ namespace QuavoTo
                 }
 
                 GameUIManager.Instance.Clear();
-                GameUIManager.Instance.Activate();
+                GameUIManager.Instance.Activate(true);
                 GameUIManager.Instance.LoadComponentsEditor();
                 GameUIManager.Instance.Paused = m_hideTextBox;
 

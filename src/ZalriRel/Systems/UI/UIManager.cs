@@ -210,7 +210,7 @@ namespace QuavoTo
             // loaded screen not found, instantiate screen
             if (!SingletonMonoBehaviour<UIManager>.Instance.m_screens.ContainsKey(name))
             {
-                SingletonMonoBehaviour<UIManager>.Instance.m_screens.Add(name, GNUIManager.LoadUIBase(name, SingletonMonoBehaviour<UIManager>.Instance.m_ScreenObj));
+                SingletonMonoBehaviour<UIManager>.Instance.m_screens.Add(name, GNUIManager.LoadUIBase(name, SingletonMonoBehaviour<UIManager>.Instance.m_ScreenObj, null, false));
             }
 
             // for each screen instantiated ..
@@ -238,7 +238,7 @@ namespace QuavoTo
             // windows not found, instantiate new window .. 
             if (!SingletonMonoBehaviour<UIManager>.Instance.m_windows.ContainsKey(name))
             {
-                SingletonMonoBehaviour<UIManager>.Instance.m_windows.Add(name, GNUIManager.LoadUIBase(name, SingletonMonoBehaviour<UIManager>.Instance.m_windowObj));
+                SingletonMonoBehaviour<UIManager>.Instance.m_windows.Add(name, GNUIManager.LoadUIBase(name, SingletonMonoBehaviour<UIManager>.Instance.m_windowObj, null, false));
             }
 
             // for each window instantiated ..
@@ -270,7 +270,7 @@ namespace QuavoTo
         //show other modals (default)
         public static GNUIBase ShowModal(string name, IDictionary<string, object> param = null, Action<IDictionary<string, object>> callback = null, bool hideOtherModals = true)
         {
-            GNUIModal modal = GNUIManager.LoadUIBase(name, SingletonMonoBehaviour<UIManager>.Instance.m_ModalObj) as GNUIModal;
+            GNUIModal modal = GNUIManager.LoadUIBase(name, SingletonMonoBehaviour<UIManager>.Instance.m_ModalObj, null, false) as GNUIModal;
             modal.HideOtherModals       = hideOtherModals;
 
             return ShowModal(modal, param, callback);
@@ -278,14 +278,14 @@ namespace QuavoTo
 
         public static GNUIBase ShowModal<T>(string name, IDictionary<string, object> param = null, Action<IDictionary<string, object>> callback = null, bool hideOtherModals = true) where T : GNUIBase
         {
-            GNUIModal modal = GNUIManager.LoadUIBase<T>(name, SingletonMonoBehaviour<UIManager>.Instance.m_ModalObj) as GNUIModal;
+            GNUIModal modal = GNUIManager.LoadUIBase<T>(name, SingletonMonoBehaviour<UIManager>.Instance.m_ModalObj, null, false) as GNUIModal;
             modal.HideOtherModals       = hideOtherModals;
 
             return ShowModal(modal, param, callback);
         }
         public static GNUIBase ShowModal(GameObject obj, IDictionary<string, object> param = null, Action<IDictionary<string, object>> callback = null, bool hideOtherModals = true)
         {
-            GNUIModal modal = GNUIManager.LoadUIBase(obj, SingletonMonoBehaviour<UIManager>.Instance.m_ModalObj) as GNUIModal;
+            GNUIModal modal = GNUIManager.LoadUIBase(obj, SingletonMonoBehaviour<UIManager>.Instance.m_ModalObj, null, false) as GNUIModal;
             modal.HideOtherModals       = hideOtherModals;
 
             return ShowModal(modal, param, callback);
@@ -422,7 +422,7 @@ namespace QuavoTo
             string name = pref.name;
             if (!SingletonMonoBehaviour<UIManager>.Instance.m_headers.ContainsKey(name))
             {
-                SingletonMonoBehaviour<UIManager>.Instance.m_headers.Add(name, GNUIManager.LoadUIBase(pref, SingletonMonoBehaviour<UIManager>.Instance.m_HeaderObj));
+                SingletonMonoBehaviour<UIManager>.Instance.m_headers.Add(name, GNUIManager.LoadUIBase(pref, SingletonMonoBehaviour<UIManager>.Instance.m_HeaderObj, null, false));
             }
 
             foreach (KeyValuePair<string, GNUIBase> header in SingletonMonoBehaviour<UIManager>.Instance.m_headers)
@@ -454,7 +454,7 @@ namespace QuavoTo
             string name = pref.name;
             if (!SingletonMonoBehaviour<UIManager>.Instance.m_footers.ContainsKey(name))
             {
-                SingletonMonoBehaviour<UIManager>.Instance.m_footers.Add(name, GNUIManager.LoadUIBase(pref, SingletonMonoBehaviour<UIManager>.Instance.m_FooterObj));
+                SingletonMonoBehaviour<UIManager>.Instance.m_footers.Add(name, GNUIManager.LoadUIBase(pref, SingletonMonoBehaviour<UIManager>.Instance.m_FooterObj, null, false));
             }
 
             foreach (KeyValuePair<string, GNUIBase> footer in SingletonMonoBehaviour<UIManager>.Instance.m_footers)

@@ -132,7 +132,7 @@ namespace QuavoTo
 	    #region DummyLoad
 	    public void LoadTexture(Action<Sprite> onLoad, string path)
 	    {
-	        IDictionary<string, object> param = new Dictionary<string, object>();
+	        Dictionary<string, object> param = new Dictionary<string, object>();
 	        param.Add("retry", 5);
 	        DownloadManager.Instance.DownloadTexture(
 	            path,

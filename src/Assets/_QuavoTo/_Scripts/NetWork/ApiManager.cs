@@ -8,7 +8,7 @@ using UnityEngine.Purchasing;
 
 namespace QuavoTo
 {
-    public class ApiManager : SingletonMonoBehaviour<ApiManager>
+    public partial class ApiManager : SingletonMonoBehaviour<ApiManager>
     {
         #region Constant
         /// <summary>
@@ -175,7 +175,7 @@ namespace QuavoTo
             SendRequest(request.packed,
             (res) =>
             {
-                var response = ArchivedManifestResponse.Unpack(res);
+                ArchivedManifestResponse.Unpack(res);
                 cbSuccess?.Invoke();
             },
             () =>
@@ -658,7 +658,7 @@ namespace QuavoTo
 
             (res) =>
             {
-                var unpackResponse = UserStoryResetResponse.Unpack(res);
+                UserStoryResetResponse.Unpack(res);
                 GameManager.Instance.DeleteBackupData(saveData.DramaId, saveData.EpisodeId, saveData.SaveSlot);
                 GameManager.Instance.DeleteSaveData(saveData.DramaId, saveData.EpisodeId, saveData.SaveSlot);
 

@@ -1,0 +1,9 @@
+namespace QuavoTo
+{
+    /**
+     * MonoBehaviour class for footers (UIManager.ChangeFooter; hidden by deactivating)
+     **/
+    public class GNUIFooter : GNUIBase
+    {
+    }
+}
