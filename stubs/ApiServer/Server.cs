@@ -259,7 +259,13 @@ namespace ApiServer
         {
             if (target.StartsWith("http")) target = new Uri(target).PathAndQuery;
             var path = Uri.UnescapeDataString(target.Split('?')[0]);
-            if (method == "POST" && path == "/api") return (200, "application/x-msgpack", MsgPackIO.Write(Api(body)));
+            if (method == "POST" && path == "/api")
+            {
+                var answer = Api(body);
+                // a drama master asked for a drama the server doesn't have: refused as a bad request
+                if (answer.TryGetValue("020001", out var drama) && drama == null) return (404, "text/plain", Encoding.UTF8.GetBytes("no such drama"));
+                return (200, "application/x-msgpack", MsgPackIO.Write(answer));
+            }
             if ((method == "GET" || method == "HEAD") && path.StartsWith("/files/"))
             {
                 if (generated.TryGetValue(path, out var made)) return (200, "application/xml", made);

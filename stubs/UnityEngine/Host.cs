@@ -3,6 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 
 namespace UnityEngine
@@ -103,7 +106,35 @@ namespace UnityEngine
             PlayerPrefs.Forget();
             OpenedUrls.Clear();
             QuitRequested = false;
+            screenWidth = screenHeight = 0;
+            ReloadDomain();
             Resetting?.Invoke();
+        }
+
+        // As Unity's domain reload on entering play: the static fields of the code built on the engine start over
+        // (set to default, then the type's static initializer runs again). Stand-in parts that hook Resetting reset their own.
+        static void ReloadDomain()
+        {
+            var engine = typeof(Host).Assembly;
+            var selfReset = (Resetting?.GetInvocationList() ?? new Delegate[0]).Select(d => d.Method.DeclaringType?.Assembly).ToHashSet();
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (asm == engine || asm.IsDynamic || selfReset.Contains(asm) || !asm.GetReferencedAssemblies().Any(a => a.Name == engine.GetName().Name)) continue;
+                Type[] types;
+                try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                foreach (var type in types.Where(t => !t.ContainsGenericParameters && !t.Name.StartsWith("<")))
+                {
+                    var fields = type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral && !f.IsInitOnly).ToList();
+                    if (fields.Count == 0) continue;
+                    foreach (var f in fields) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                    if (type.TypeInitializer == null) continue;
+                    var rerun = new DynamicMethod("cctor", null, System.Type.EmptyTypes, type.Module, true); // the runtime runs a .cctor once; call it directly
+                    var il = rerun.GetILGenerator();
+                    il.Emit(OpCodes.Call, type.TypeInitializer);
+                    il.Emit(OpCodes.Ret);
+                    rerun.Invoke(null, null);
+                }
+            }
         }
 
         public static void ApplicationPause(bool paused) => Engine.Broadcast("OnApplicationPause", paused);

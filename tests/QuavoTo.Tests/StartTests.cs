@@ -15,5 +15,23 @@ namespace QuavoTo.Tests
             Assert.Equal(drama.EpisodeList.First().EpisodeId, GameManager.Instance.LoadedSaveData.EpisodeId);
             Assert.Equal(game.Server.User.Ticket, UserDataManager.Instance.UserStatus.TicketNum);
         }
+
+        [Fact]
+        public void PauseInGameSendsTheSaveAndAResumeAfterAnHourLogsInAgain()
+        {
+            using var game = new Game();
+            game.Until(() => GameManager.Instance != null && GameManager.Instance.IsInGame && GameManager.Instance.LoadedSaveData != null, "the first episode");
+            int Count(string id) { lock (game.Server) return game.Server.Calls.Count(c => (string)c["id"] == id); }
+            Host.ApplicationPause(true);
+            game.Until(() => Count("050004") == 1, "the save sent on pause");
+            Host.ApplicationPause(false);
+            Host.RunFor(1);
+            Assert.Equal(1, Count("010001"));
+            Host.ApplicationPause(true);
+            UserDataManager.Instance.UserLocal.LastLoginAt -= 3601;
+            Host.ApplicationPause(false);
+            game.Until(() => Count("010001") == 2, "the login after an hour away");
+            Assert.True(GameManager.Instance.IsInGame);
+        }
     }
 }

@@ -1058,6 +1058,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 		{
 			var indicator = GlobalSceneManager.ShowLoading(true);
 
+			if (activeThread) SaveGame();
 			LoadedSaveData.IsDirty = true;
 
 			ApiManager.Instance.RequestSaveUserData(LoadedSaveData, LoadedDramaSaveData,

@@ -155,7 +155,7 @@ namespace QuavoTo
 		private void UpdateTextBoxVisible()
 		{
 			bool textBoxVisible = !m_textBoxHidden && !m_paused;
-			GameUIManager.Instance.GameUI.visible = textBoxVisible;
+			GameUIManager.Instance.GameUI?.visible = textBoxVisible;
 			if (m_textBoxVisible == textBoxVisible)
 			{
 				return;

@@ -76,7 +76,7 @@ namespace QuavoTo
 
 		private System.Collections.IEnumerator DeleteAssets()
 		{
-			var loading = GlobalSceneManager.ShowLoading (true);
+			var loading = GlobalSceneManager.ShowLoading (false);
 			var dmd = (DramaMasterData)this.Data ["DramaMasterData"];
 			GameManager.DeleteAssets (dmd.PackageName);
 			yield return new WaitForSeconds (0.5f);

@@ -125,8 +125,9 @@ namespace UnityEngine
         // The top-most active GameObject of that name (or path end), or null.
         public static GameObject Find(string name) => TopMostFirst().FirstOrDefault(g => Named(g, name));
 
-        // What is on screen, one line per object, indented under the listed object it sits in: each active root (newest first) in hierarchy order,
-        // skipping parts under a fully transparent CanvasGroup. Text lines show their text; controls show name and value.
+        // What is on screen, one line per object, indented under the listed object it sits in: each active root (newest first); in it the
+        // layers and the UIs in them last-drawn first (top-most modal first), each UI in hierarchy order; skipping parts under a fully
+        // transparent CanvasGroup. Text lines show their text; controls show name and value.
         public static string ScreenText()
         {
             var sb = new StringBuilder();
@@ -135,7 +136,7 @@ namespace UnityEngine
             {
                 if (!roots[r].activeInHierarchy) continue;
                 var lines = new List<string>();
-                Describe(roots[r], 0, lines);
+                Describe(roots[r], 0, 0, lines);
                 if (lines.Count == 0) continue;
                 sb.Append("== ").Append(roots[r].name).Append(" ==\n");
                 foreach (var l in lines) sb.Append(l).Append('\n');
@@ -143,7 +144,7 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        static void Describe(GameObject go, int depth, List<string> lines)
+        static void Describe(GameObject go, int depth, int level, List<string> lines)
         {
             if (!go.activeInHierarchy) return;
             var group = go.GetComponent<CanvasGroup>();
@@ -165,7 +166,9 @@ namespace UnityEngine
                 }
             }
             if (lines.Count > before) depth++;
-            foreach (Transform ch in go.transform) Describe(ch.gameObject, depth, lines);
+            var children = go.transform.Cast<Transform>().ToList();
+            if (level < 2) children.Reverse();
+            foreach (var ch in children) Describe(ch.gameObject, depth, level + 1, lines);
         }
 
         // An InputField's text and placeholder and a Dropdown's caption are shown by the control's own line.

@@ -88,7 +88,7 @@ namespace QuavoTo
 
 			t.Child<Text>(ITEM_LABEL).text = label;
 
-			t.GetComponentsInChildren<Toggle>().ForEach(t2 => {
+			t.GetComponentsInChildren<Toggle>(true).ForEach(t2 => {
 				t2.name = name;
 				
 				EventTrigger.Entry entry = new EventTrigger.Entry();

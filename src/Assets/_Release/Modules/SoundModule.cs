@@ -169,7 +169,7 @@ namespace QuavoTo
             }
 
             if (soundState.voiceStop)
-                AudioManager.Stop(AudioGroup.GroupType.BGM, bgmChannel, 0);
+                AudioManager.Stop(AudioGroup.GroupType.VOICE, voiceChannel, 0);
 
             if (soundState.voices.Count > 0 || soundState.voiceStop)
                 AudioManager.Stop(AudioGroup.GroupType.VOICE, voiceChannel, 0);

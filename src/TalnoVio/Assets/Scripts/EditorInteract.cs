@@ -288,6 +288,7 @@ public class EditorInteractManager : SingletonMonoBehaviour<EditorInteractManage
                 {
                     canvas = null;
                 }
+                m_canvas = canvas;
             }
             if (canvas == null)
             {

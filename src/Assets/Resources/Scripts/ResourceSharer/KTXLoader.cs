@@ -4,7 +4,7 @@ using UnityEngine;
 namespace QuavoTo
 {
 	// KTX 1.1 (Khronos texture) files: the header, the key/value data skipped, then each mip level
-	// (imageSize, data, padding to 4). 2D textures only; the first array element / face is not picked apart.
+	// (imageSize, data, padding to 4). 2D textures only: arrays, cube maps and 3D textures give null.
 	public static class KTXLoader {
 		static readonly byte[] Identifier = { 0xAB, 0x4B, 0x54, 0x58, 0x20, 0x31, 0x31, 0xBB, 0x0D, 0x0A, 0x1A, 0x0A };
 		const int HeaderSize = 64;
@@ -53,13 +53,17 @@ namespace QuavoTo
 					return null;
 				uint imageSize = u32((int)at);
 				at += 4;
-				if(at + imageSize > data.Length)
-					return null;
 				var level = new byte[size];
+				long next = at + ((imageSize + 3) & ~3u);
 				if(bpp > 0){
-					// uncompressed rows are padded to 4 bytes (GL_UNPACK_ALIGNMENT)
+					// uncompressed rows are padded to 4 bytes (GL_UNPACK_ALIGNMENT); PVRTexTool pads them too but
+					// gives the unpadded size as imageSize, and pads the level by that size after the padded rows
 					int row = lw*bpp, pitch = (row + 3) & ~3;
-					if(imageSize < (long)pitch*(lh-1) + row)
+					if(imageSize == (uint)size && pitch != row){
+						imageSize = (uint)(pitch*lh);
+						next = at + imageSize + 3 - (size + 3) % 4;
+					}
+					if(imageSize < (long)pitch*(lh-1) + row || at + imageSize > data.Length)
 						return null;
 					for(int y=0; y<lh; ++y)
 						Buffer.BlockCopy(data, (int)at + y*pitch, level, y*row, row);
@@ -67,12 +71,12 @@ namespace QuavoTo
 						SwapUnits(level, (int)glTypeSize);
 				}
 				else{
-					if(imageSize < size)
+					if(imageSize < size || at + imageSize > data.Length)
 						return null;
 					Buffer.BlockCopy(data, (int)at, level, 0, size);
 				}
 				levels[i] = level;
-				at += (imageSize + 3) & ~3u;
+				at = next;
 			}
 			return TextureBlockDecoder.Build(format, w, h, levels);
 		}

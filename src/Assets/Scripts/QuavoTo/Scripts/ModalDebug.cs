@@ -40,7 +40,7 @@ namespace QuavoTo
 
 	    IEnumerator DeleteCache()
 	    {
-	        var loading = GlobalSceneManager.ShowLoading();
+	        var loading = GlobalSceneManager.ShowLoading(false);
 	        FileUtil.Delete(FileIOManager.TemporaryCachePath);
 	        yield return new WaitForSeconds(0.5f);
 	        if(loading != null)

@@ -92,7 +92,7 @@ namespace QuavoTo
 
 	    System.Collections.IEnumerator DeleteAssets()
 	    {
-	        var loading = GlobalSceneManager.ShowLoading();
+	        var loading = GlobalSceneManager.ShowLoading(false);
 	        var dmd = (DramaMasterData)Data["DramaMasterData"];
 	        GameManager.DeleteAssets(dmd.PackageName);
 	        yield return new WaitForSeconds(0.5f);

@@ -278,7 +278,7 @@ namespace QuavoTo
                     // ルビーが足りないポップアップ
                     Dictionary<string, object> _param = new Dictionary<string, object>();
                     _param.Add("title", MasterDataManager.Instance.I18N("NOT_ENOUGH_RUBY_EPISODE_START"));
-                    UIManager.ShowModal(ModalName.MODAL_NOT_ENOUGH_RUBY, _param);
+                    GlobalSceneManager.ShowModal<ModalNotEnoughRuby>(ModalName.MODAL_NOT_ENOUGH_RUBY, _param);
                 }
                 else
                 {

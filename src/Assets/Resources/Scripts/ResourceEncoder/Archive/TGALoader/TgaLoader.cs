@@ -128,7 +128,7 @@ internal class TGALoader{
 			
 			if (IsRle()) { //if RLE Compressed
 				var color = new byte[bytePerPixel];
-				int start = TgaHeaderSize;//18;
+				int start = TgaHeaderSize+idFieldLength;//18;
 				int i = 0;
 				while (i < size) {
 					if (start >= sourceData.Length)
@@ -164,9 +164,9 @@ internal class TGALoader{
 					}
 				}
 			}else {//if uncompressed RGB or BW
-				if (sourceData.Length - TgaHeaderSize < size)
+				if (sourceData.Length - TgaHeaderSize-idFieldLength < size)
 					return null;
-				System.Array.Copy(sourceData, TgaHeaderSize,data, 0, size);
+				System.Array.Copy(sourceData, TgaHeaderSize+idFieldLength,data, 0, size);
 			}
 			return data;
 		}
