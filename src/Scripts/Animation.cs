@@ -84,23 +84,8 @@ namespace QuavoTo
             m_typed.Clear();
             Looped = false;
             Length = 0;
-            if (string.IsNullOrEmpty(text))
-            {
-                return false;
-            }
-
-            var doc = new XmlDocument();
-            doc.XmlResolver = null;
-            try
-            {
-                doc.LoadXml(text);
-            }
-            catch (XmlException)
-            {
-                return false;
-            }
-            var root = doc.DocumentElement;
-            if (root == null || root.Name != "animation")
+            var root = XmlUtil.LoadRoot(text, "animation");
+            if (root == null)
             {
                 return false;
             }

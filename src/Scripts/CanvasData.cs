@@ -336,24 +336,8 @@ namespace QuavoTo
             {
                 return false;
             }
-            string text = ResourcesProvider.LoadText(url);
-            if (string.IsNullOrEmpty(text))
-            {
-                return false;
-            }
-
-            var doc = new XmlDocument();
-            doc.XmlResolver = null;
-            try
-            {
-                doc.LoadXml(text);
-            }
-            catch (XmlException)
-            {
-                return false;
-            }
-            var root = doc.DocumentElement;
-            if (root == null || root.Name != "canvas")
+            var root = XmlUtil.LoadRoot(ResourcesProvider.LoadText(url), "canvas");
+            if (root == null)
             {
                 return false;
             }
