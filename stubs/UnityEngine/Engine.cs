@@ -375,6 +375,9 @@ namespace UnityEngine
         }
 
         // ---- queries ----
+        // Destroy'd and still there until the end of the frame; Unity removes it before drawing, so no one sees or clicks it.
+        internal static bool PendingDestroy(GameObject go) => destroyQueue.Contains(go);
+
         internal static Object FindObjectOfType(Type type)
         {
             foreach (var go in objects)

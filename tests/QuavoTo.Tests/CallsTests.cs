@@ -88,7 +88,7 @@ namespace QuavoTo.Tests
             master.LanguageList[1].Version = "2";
             Assert.False(master.LoadLocalI18n(2));
 
-            game.Until(() => game.Server.User.Saves.Count == 1, "the first run's prologue save");
+            game.Until(() => game.Server.User.Saves.Count == 1 && GameManager.Instance?.ActiveThread?.IsReadyToPlay == true, "the first run's prologue and its save");
             Assert.True(Reply(game, (ok, no) => api.RequestDebugInit(ok, no)));
             Assert.Empty(game.Server.User.Saves);
             Assert.True(Reply(game, (ok, no) => api.RequestDebugAssetInit(ok, no)));

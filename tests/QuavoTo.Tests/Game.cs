@@ -31,9 +31,10 @@ namespace QuavoTo.Tests
             }
         }
 
+        // Runs frames until done, read under the server's lock (the server's threads write what it may read).
         public void Until(Func<bool> done, string what, float seconds = 30)
         {
-            Assert.True(Host.RunUntil(done, seconds), "timed out waiting for " + what + "\n" + Host.ScreenText());
+            Assert.True(Host.RunUntil(() => { lock (Server) return done(); }, seconds), "timed out waiting for " + what + "\n" + Host.ScreenText());
         }
 
         public void Dispose()

@@ -13,12 +13,15 @@ namespace QuavoTo.Tests
         static string Text(string name) => Host.Find(name)?.GetComponent<Text>()?.text;
         static string Countdown(Game game) { game.Until(() => Text("CoolDownTime") is { Length: > 0 }, "the countdown"); return Text("CoolDownTime"); }
 
-        // Episode 2's chapter 1 played to its end in game (its first-finish bonus closed), then the server clock moved.
+        // A new user whose nickname the server knows (no story stops to ask it): from the running prologue, episode 2's chapter 1
+        // played to its end in game (its first-finish bonus closed, then the coming-soon modal the game opens), then the server clock moved.
         static void EndChapter1(Game game, double days)
         {
-            game.Until(() => Gm != null && Gm.IsInGame && Gm.LoadedSaveData != null, "the prologue");
+            game.Server.User.Nicknames[1] = "Kai";
+            game.Until(() => Gm?.ActiveThread?.IsReadyToPlay == true, "the prologue");
             Gm.RequestGameStart(1, 2, 1);
             EndChapter(game, 1);
+            game.Until(Shown<ModalComingSoon>, "coming soon");
             game.Server.ClockOffset = TimeSpan.FromDays(days);
         }
 

@@ -109,7 +109,7 @@ namespace QuavoTo.Tests
             Host.RunFor(0.5f);
             Assert.True(Host.Press("Option2"));
             game.Until(() => Line == "End.", "the branch after retry");
-            Assert.Equal(2, game.Server.Calls.Count(c => (string)c["id"] == "011001"));
+            game.Until(() => { lock (game.Server) return game.Server.Calls.Count(c => (string)c["id"] == "011001") == 2; }, "both choices logged");
         }
 
         [Fact]
@@ -159,12 +159,14 @@ namespace QuavoTo.Tests
             game.Until(() => Line == "Two.", "the line after the wait");
             Tap(game, "Two.");
             game.Until(() => Host.Find("BtnCancel") != null, "the survey");
+            var survey = UnityEngine.Object.FindObjectOfType(typeof(ModalSurvey));
             Assert.False(GameUIManager.Instance.GameText.gameObject.activeSelf);
             Assert.Equal("bg", Sprites());
             Assert.True(Playing("BGM", "music"));
             Host.RunFor(0.5f);
             Host.Press("BtnOk");
             game.Until(() => game.Server.Calls.Any(c => (string)c["id"] == "011002" && c["json"].ToString().Contains("\"key\":\"k\",\"value\":\"v\"")), "the metrics");
+            game.Until(() => survey == null, "the survey closed");
             Host.RunFor(1);
             Assert.Equal(26, Cmd);
             Tap(game, "Three.");

@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public static partial class Host
     {
-        // Active objects, top-most first: newest root first, and within a root the last drawn (later sibling, deeper) first.
+        // Active objects (not those Destroy'd, gone before the next drawing), top-most first: newest root first, and within a root the last drawn (later sibling, deeper) first.
         static IEnumerable<GameObject> TopMostFirst()
         {
             var roots = RootObjects();
@@ -23,7 +23,7 @@ namespace UnityEngine
         }
         static void Collect(GameObject go, List<GameObject> list)
         {
-            if (go == null || !go.activeInHierarchy) return;
+            if (go == null || !go.activeInHierarchy || Engine.PendingDestroy(go)) return;
             list.Add(go);
             foreach (Transform c in go.transform) Collect(c.gameObject, list);
         }
@@ -146,7 +146,7 @@ namespace UnityEngine
 
         static void Describe(GameObject go, int depth, int level, List<string> lines)
         {
-            if (!go.activeInHierarchy) return;
+            if (!go.activeInHierarchy || Engine.PendingDestroy(go)) return;
             var group = go.GetComponent<CanvasGroup>();
             if (group != null && group.enabled && group.alpha <= 0f) return;
             string pad = new string(' ', depth * 2), n = go.name;
