@@ -11,7 +11,7 @@ namespace QuavoTo.Player
     // API host at it, starts the game and runs frames at real pace, reading one command a line from standard input.
     public static class Program
     {
-        const string Help = "commands: screen | press NAME | tap | key KEY | type NAME TEXT | slider NAME VALUE | toggle NAME on|off | dropdown NAME INDEX | wait SECONDS | quit";
+        const string Help = "commands: screen | press NAME or LABEL | tap | key KEY | type NAME TEXT | slider NAME VALUE | toggle NAME on|off | dropdown NAME INDEX | wait SECONDS | quit";
 
         public static int Main(string[] args)
         {
@@ -59,7 +59,7 @@ namespace QuavoTo.Player
             switch (parts[0])
             {
                 case "screen": Console.WriteLine(Host.ScreenText()); break;
-                case "press": ok = Host.Press(arg); break;
+                case "press": ok = Host.Press(line.Substring("press".Length).Trim()); break;
                 case "tap": ok = Host.Tap(); break;
                 case "key": ok = Enum.TryParse(arg, true, out KeyCode key); if (ok) Host.PressKey(key); break;
                 case "type": ok = Host.Type(arg, rest); break;

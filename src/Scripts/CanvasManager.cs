@@ -622,6 +622,7 @@ namespace QuavoTo
 								time += dt;
 								if ( time >= times[ frame ] )
 								{
+									time = time % times[frame];
 									frame++;
 									if ( frame >= times.Length )
 									{
@@ -636,8 +637,6 @@ namespace QuavoTo
 
 									for (int i = 0; i < children.Count; i++)
 										children[i].Show(i == frame, null);
-
-									time = time % times[frame];
 								}
 							};
 						}
@@ -1179,6 +1178,7 @@ namespace QuavoTo
 					if (animCurr > animAll)
 					{
 						m_root.Pos = posTo;
+						m_root.Scale = scaleTo;
 						m_animation = null;
 						if (OnFinish != null)
 							OnFinish();

@@ -130,7 +130,7 @@ namespace QuavoTo.Tests
                 ("loop.xml", "<animation length='1000' loop='true'><curve name='pos'><key time='0' value='0,0'/><key time='1000' value='100,0'/></curve></animation>"),
                 ("c.xml", "<canvas width='100' height='200'><layer name='character' camera='character'/><group id='mina'>" +
                 "<animation path='move.xml'><image id='body' path='a.tga'/></animation>" +
-                "<sequence times='0.1;0.1' loop='false'><image id='f1' path='a.tga'/><image id='f2' path='a.tga'/></sequence>" +
+                "<sequence times='0.1;0.3;0.1' loop='false'><image id='f1' path='a.tga'/><image id='f2' path='a.tga'/><image id='f3' path='a.tga'/></sequence>" +
                 "<variants name='face' default='a'><image name='a' id='fa' path='a.tga'/><image name='b' id='fb' path='a.tga'/></variants><include id='shadow'/>" +
                 "<cameraalpha scaleFrom='1' scaleTo='2' scaleAlphaFrom='1' scaleAlphaTo='0'><image id='ca' path='a.tga'/></cameraalpha>" +
                 "<scroll speedx='100'><image id='sc' path='a.tga'/></scroll><breath heightmap='a.tga' speedR='1'><image id='br' path='a.tga'/></breath></group>" +
@@ -139,18 +139,26 @@ namespace QuavoTo.Tests
             Host.Frame();
             bool On(string n) => Node(n).parent.gameObject.activeSelf;
             Assert.Equal((true, false, new Vector3(1.5f, 1.5f, 1), true), (On("f1"), On("f2"), Node("shadow").localScale, Node("sc") && Node("br")));
+            Host.RunFor(0.33f); // the second frame shows from 0.1 to 0.4 s
+            Assert.Equal((true, false), (On("f2"), On("f3")));
 
             CanvasManager.SetObjectVar("mina", "face", "b");
             CanvasManager.CameraScale = 1.5f;
             Host.RunFor(1);
             // the animation ends on its last keys; the sequence stays on its last frame; the variant follows the variable; alpha the camera zoom
-            Assert.Equal((20f, 1f, false, true), (Node("body").parent.localPosition.y, Node("body").GetComponent<SpriteRenderer>().sharedMaterial.color.a, On("f1"), On("f2")));
+            Assert.Equal((20f, 1f, false, true), (Node("body").parent.localPosition.y, Node("body").GetComponent<SpriteRenderer>().sharedMaterial.color.a, On("f2"), On("f3")));
             Assert.Equal((true, 0.5f), (Node("fb") && !CanvasManager.Instance.GetComponentsInChildren<Transform>(true).Any(t => t.name == "fa"), Alpha("ca")));
 
             // a looped file set on the object starts again after its length
             Assert.True(CanvasManager.SetAnim("mina", "loop.xml"));
             Host.RunFor(1.5f);
             Assert.InRange(Node("mina").localPosition.x, 40f, 60f);
+
+            // a timed move ends on its target position and scale
+            Assert.True(CanvasManager.SetPos("mina", new Vector2(30, 40), 2, 0.5f, null));
+            Host.RunFor(1);
+            var end = CanvasManager.GetObjectPosScale("mina");
+            Assert.Equal((new Vector2(30, 40), 2f), (end.Pos, end.Scale));
         }
 
         [Fact]

@@ -33,13 +33,6 @@ namespace QuavoTo.Tests
 
         static void See(Game game, string text) => game.Until(() => Host.ScreenText().Contains(text), text);
 
-        // the rows of a list modal share one name: a row is clicked by its title
-        static void PressRow(Game game, string title)
-        {
-            See(game, title);
-            Host.Find("Content").GetComponentsInChildren<SettingItem>().First(r => r.GetComponentInChildren<UnityEngine.UI.Text>().text == title).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-        }
-
         [Fact]
         public void DeepLinksOpenTheDramaPageThenTheEpisodePage()
         {
@@ -227,12 +220,12 @@ namespace QuavoTo.Tests
                 using var game = Linked("drama?id=1");
                 game.Server.User.Saves[(1, 2, 1)] = new ApiServer.Save { DramaId = 1, EpisodeId = 2, SaveSlot = 1, ChapterId = 1, MaxChapter = 1 };
                 Press(game, "DefaultFooter(Clone)/BtnSetting");
-                PressRow(game, "Debug Options");
+                Press(game, "Debug Options");
                 Assert.True(System.IO.File.Exists(MasterDataManager.ToI18nMasterPath(1)));
-                PressRow(game, "Delete Cache Files");
+                Press(game, "Delete Cache Files");
                 game.Until(() => !System.IO.File.Exists(MasterDataManager.ToI18nMasterPath(1)) && Host.Find("ModalLoading(Clone)") == null, "the cache deleted");
 
-                PressRow(game, "Ruby付与");
+                Press(game, "Ruby付与");
                 game.Until(() => Host.Type("m_inputField", "many"), "the input");
                 Assert.False(Host.Press("m_okButton"));
                 Host.Type("m_inputField", "5");
@@ -241,12 +234,12 @@ namespace QuavoTo.Tests
                 game.Until(() => Host.Find("ModalLoading(Clone)") == null, "the grant's answer");
                 Assert.Equal((0, 0), (game.Server.User.Ruby, UserDataManager.Instance.UserStatus.Ruby));
 
-                PressRow(game, "Init Assets");
+                Press(game, "Init Assets");
                 game.Until(() => UserDataManager.Instance.UserStatus.TicketNum == 0 && Host.Find("ModalLoading(Clone)") == null, "the assets reset");
-                PressRow(game, "Open Web View");
+                Press(game, "Open Web View");
                 game.Until(() => Host.Find("WebView") != null, "the web view");
                 Press(game, "BtnOK");
-                PressRow(game, "Init Flag");
+                Press(game, "Init Flag");
                 game.Until(() => game.Server.Calls.Count(c => (string)c["id"] == "010001") == 2, "the login scene reloaded");
                 Assert.False(game.Server.User.Saves.ContainsKey((1, 2, 1)));
             }
@@ -261,7 +254,7 @@ namespace QuavoTo.Tests
             {
                 using var game = Linked("drama?id=1");
                 Press(game, "DefaultFooter(Clone)/BtnSetting");
-                PressRow(game, "Debug Options");
+                Press(game, "Debug Options");
                 See(game, "use Dev Server:");
                 Press(game, "SettingItemToggle(Clone)/Toggle");
                 game.Until(() => game.Server.Calls.Count(c => (string)c["id"] == "010001") == 2, "the login scene reloaded");

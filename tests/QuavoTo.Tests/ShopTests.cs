@@ -86,9 +86,9 @@ namespace QuavoTo.Tests
             lock (game.Server) game.Server.User.Point = 100;
             ApiManager.Instance.RequestUserStatus();
             game.Until(() => Text("coinsCounter") == "100", "100 points");
-            Host.Press("ShopExchangeTicketItem(Clone)");
+            Host.Press("1 ticket for 30 points");
             Message(game, "Exchange complete.");
-            Assert.Equal(("20", "5"), (Text("coinsCounter"), Text("ticketsCounter")));
+            Assert.Equal(("70", "3"), (Text("coinsCounter"), Text("ticketsCounter")));
         }
 
         [Fact]

@@ -42,9 +42,6 @@ namespace QuavoTo.Tests
             Assert.True(Host.Press("BtnOK"));
         }
 
-        // Clicks the modal's list item of that title (the items share one object name).
-        static void PressItem(string title) => GameUIManager.Instance.ModalWrap.GetComponentsInChildren<Text>().First(t => t.text == title).transform.parent.GetComponent<Button>().onClick.Invoke();
-
         // From home, GameManager.StartWithManifest plays a one-chapter manifest of the test's script and canvas.
         static void Own(Game game, string script, string canvas)
         {
@@ -94,7 +91,7 @@ namespace QuavoTo.Tests
         public void AChoiceRunsThePickedBranchRetryAsksAgainAndObjectsAreChosenByClicking()
         {
             using var game = Start();
-            Own(game, "canvas_add(a, box, 300, 960)\ncanvas_add(b, box, 800, 960)\nPick one.\nchoice objects\noption a\nPicked a.\noption b\nPicked b.\nendchoice\n"
+            Own(game, "canvas_add(a, box, 540, 960)\ncanvas_add(b, box, 800, 960)\nPick one.\nchoice objects\noption a\nPicked a.\noption b\nPicked b.\nendchoice\n"
                 + "choice\noption Again\nretry\noption Done\nendchoice\nEnd.", "<image id='box' type='character' w='200' h='200'/>");
             game.Until(() => Line == "Pick one.", "the first line");
             Host.Tap();
@@ -227,7 +224,7 @@ namespace QuavoTo.Tests
                 Assert.Equal(new[] { "AUTO", "CHAPTER CHANGE", "JUMP TO", "SHOW DEBUG INFO" }, titles.Skip(titles.IndexOf("AUTO")).Take(4));
                 Assert.True(Host.SetToggle("Toggle", true));
                 Assert.True(GameUIManager.Instance.InGameDebugUI.gameObject.activeSelf);
-                PressItem("Name");
+                Assert.True(Host.Press("Name"));
                 game.Until(() => Host.Type("m_inputField", "Rin"), "the name input");
                 Host.RunFor(0.5f);
                 Assert.True(Host.Press("m_okButton"));
@@ -276,7 +273,7 @@ namespace QuavoTo.Tests
         }
 
         [Fact]
-        public void DebugJumpAndTheCommandListRestartTheThreadAtTheCommand()
+        public void DebugRowsListTheChaptersAutoPlayAndJumpAndTheCommandListRestartTheThreadAtTheCommand()
         {
             Host.IsDebugBuild = true;
             try
@@ -284,7 +281,16 @@ namespace QuavoTo.Tests
                 using var game = Start();
                 Assert.True(Host.Press("BtnOnMenu"));
                 Host.RunFor(0.5f);
-                PressItem("JUMP TO");
+                Assert.True(Host.Press("CHAPTER CHANGE"));
+                game.Until(() => Host.ScreenText().Contains("Prologue"), "the chapter list");
+                Assert.True(Host.Press("ModalChapterList(Clone)/BtnClose"));
+                Host.RunFor(0.5f);
+                Assert.True(Host.Press("AUTO"));
+                game.Until(() => Host.Find("Option2") != null, "the question, reached without a tap");
+                Host.RunFor(0.5f);
+                Assert.True(Host.Press("Option2") && Host.Press("BtnOnMenu"));
+                Host.RunFor(0.5f);
+                Assert.True(Host.Press("JUMP TO"));
                 game.Until(() => Host.Type("m_inputField", "17"), "the id input");
                 Host.RunFor(0.5f);
                 Assert.True(Host.Press("m_okButton"));
@@ -292,7 +298,7 @@ namespace QuavoTo.Tests
                 GameUIManager.ShowModal<ModalCommandList>("Prefabs/Modals/ModalCommandList");
                 Host.RunFor(0.5f);
                 Assert.Contains("<color=#FF1B00>ID : 17 Mina:Nice to meet you, [name].</color>", GameUIManager.Instance.ModalWrap.GetComponentsInChildren<Text>().Select(t => t.text));
-                PressItem("ID : 19 NARRATOR:The prologue ends here.");
+                Assert.True(Host.Press("ID : 19 NARRATOR:The prologue ends here."));
                 game.Until(() => Line == "The prologue ends here." && Cmd == 19, "the listed command");
             }
             finally { Host.IsDebugBuild = false; }

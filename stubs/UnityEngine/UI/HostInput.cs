@@ -73,15 +73,28 @@ namespace UnityEngine
 
         static T[] Comps<T>(GameObject go) => go.components.OfType<T>().ToArray();
 
-        // Clicks the top-most active, interactable Button or Toggle of that name (else any object of that name taking pointer clicks):
+        // Clicks the top-most active, interactable Button or Toggle of that name (else any object of that name taking pointer clicks,
+        // else the Button or Toggle whose label, a text line ScreenText shows under it, is that text):
         // every IPointerClickHandler on it gets OnPointerClick (Button: onClick; Toggle: isOn flips, a grouped one stays on; EventTrigger: PointerClick entries).
         public static bool Press(string name)
         {
-            var go = TopMostFirst().FirstOrDefault(g => Named(g, name) && Reachable(g) && Comps<Selectable>(g).Any(s => (s is Button || s is Toggle) && s.IsActive() && s.IsInteractable()))
-                  ?? TopMostFirst().FirstOrDefault(g => Named(g, name) && Reachable(g) && Comps<Selectable>(g).Length == 0 && Comps<IPointerClickHandler>(g).Length > 0);
+            bool Clickable(GameObject g) => Reachable(g) && Comps<Selectable>(g).Any(s => (s is Button || s is Toggle) && s.IsActive() && s.IsInteractable());
+            var go = TopMostFirst().FirstOrDefault(g => Named(g, name) && Clickable(g))
+                  ?? TopMostFirst().FirstOrDefault(g => Named(g, name) && Reachable(g) && Comps<Selectable>(g).Length == 0 && Comps<IPointerClickHandler>(g).Length > 0)
+                  ?? TopMostFirst().FirstOrDefault(g => Clickable(g) && Labelled(g, name));
             if (go == null) return false;
             SendClick(go);
             return true;
+        }
+
+        // An active Text in the control whose nearest enclosing Button or Toggle is that control, showing that text.
+        static bool Labelled(GameObject control, string label)
+            => control.GetComponentsInChildren<Text>().Any(t => t.enabled && OneLine(t.text) == label && Owner(t.transform) == control);
+        static GameObject Owner(Transform t)
+        {
+            for (; t != null; t = t.parent)
+                if (Comps<Selectable>(t.gameObject).Any(s => s is Button || s is Toggle)) return t.gameObject;
+            return null;
         }
 
         // Mouse button 0 down for one frame at pos (screen centre by default); with a name, that object also gets OnPointerClick.
