@@ -814,7 +814,11 @@ namespace QuavoTo
 						}
 					});
 					if (applied)
+					{
+						if (count < 0 && OnFinish != null)
+							OnFinish();
 						return;
+					}
 				}
 				if (layer == 0)
 				{

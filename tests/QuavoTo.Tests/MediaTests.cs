@@ -53,6 +53,10 @@ namespace QuavoTo.Tests
             Assert.Equal(new[] { rgb, rgb, rgb, new Color32(10, 20, 30, 40), new Color32(255, 0, 0, 255), rgb, rgb },
                 new[] { Px("id.tga"), Px("rle.tga"), Px("rle.tga", 1), Px("a.ktx"), Px("a.dds", 15), Px("a.bmp"), Px("a.png") });
             Assert.Equal((4, 4, "a.dds"), (textures.Load("a.dds").width, textures.Load("a.dds").height, textures.Load("a.dds").name));
+            // a reload puts the file's new content in the cache
+            Serve(("id.tga", Tga(0, 2, 24, 1, 1, 3, 2, 1)));
+            textures.ReloadResource("id.tga");
+            Assert.Equal(new Color32(1, 2, 3, 255), Px("id.tga"));
         }
 
         [Fact]
@@ -76,6 +80,10 @@ namespace QuavoTo.Tests
                 Assert.True(cache.Load("a.tga"));
                 Assert.False(cache.Load("c.tga"));
             }
+            // no count limit (0, as a canvas without the attributes sets) keeps them all
+            var all = new SharedTextures();
+            new[] { "a", "b", "c" }.Select(n => all.Load(n + ".tga")).ToList().ForEach(Object.DestroyImmediate);
+            Assert.False(all.Load("a.tga"));
         }
 
         [Fact]
@@ -88,6 +96,9 @@ namespace QuavoTo.Tests
             var textures = new SharedTextures();
             foreach (var name in new[] { "8bit.tga", "short.tga", "endian.ktx", "format.ktx", "short.ktx", "header.dds", "fourcc.dds", "short.dds", "bad.bmp", "junk.png", "missing.png" })
                 Assert.True(textures.Load(name) == null, name);
+            // a failed load is not kept: the file, once there, loads
+            Serve(("missing.png", Bmp));
+            Assert.True(textures.Load("missing.png") != null);
         }
 
         [Fact]
@@ -189,6 +200,11 @@ namespace QuavoTo.Tests
             // another version of the data is not read
             CanvasManager.SetSpeak("mina", "v2.lip", 1);
             Assert.DoesNotContain("speak_max", States());
+
+            // a negative count jumps to the animation's end and finishes at once
+            int finished = 0;
+            CanvasManager.SetAnim("mina", "idle", -1, 0, () => finished++);
+            Assert.Equal(1, finished);
         }
 
         [Fact]
@@ -202,12 +218,11 @@ namespace QuavoTo.Tests
             Assert.False(CanvasManager.AddObject("x", "nothing"));
             Assert.True(CanvasManager.AddObject("x", "bg"));
             int finished = 0;
-            // a missing animation or object finishes at once, an unreadable file (no curves) on the next frame
+            // a missing or unreadable (no curves) animation or a missing object finishes at once
             Assert.True(CanvasManager.SetAnim("x", "missing.anim", 1, 0, () => finished++));
             Assert.False(CanvasManager.SetAnim("y", "missing.anim", 1, 0, () => finished++));
             Assert.Equal(2, finished);
             CanvasManager.SetAnim("x", "bad.anim", 1, 0, () => finished++);
-            Host.RunFor(0.1f);
             Assert.Equal(3, finished);
         }
 

@@ -49,6 +49,20 @@ namespace QuavoTo.Tests
         }
 
         [Fact]
+        public void AProjectsLocalizedViewsOverrideOnlyForTheirLanguage()
+        {
+            var list = typeof(PrefabManager).GetField("resourcesList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            list.SetValue(null, new List<PrefabManager.ResFile> { new PrefabManager.ResFile { fileName = "ModalMessage", filePath = "Custom/p/localized/ja/ModalMessage" } });
+            var old = ModalName.MODAL_MESSAGE;
+            PrefabManager.ConfigurePrefabs("p");
+            var common = ModalName.MODAL_MESSAGE;
+            PrefabManager.ConfigurePrefabs("p", "ja");
+            (var ja, ModalName.MODAL_MESSAGE) = (ModalName.MODAL_MESSAGE, old);
+            list.SetValue(null, null);
+            Assert.Equal((old, "Custom/p/localized/ja/ModalMessage"), (common, ja));
+        }
+
+        [Fact]
         public void MessageModalRunsOnlyTheCallbackOfTheButtonPressed()
         {
             using var game = AtMainScene();

@@ -82,7 +82,7 @@ namespace QuavoTo
 
         static void RemapPrefabNamesFields(Type type, string overrideSubFolder)
         {
-            var validList = ResourcesList.Where(r => r.filePath.Contains(overrideSubFolder)).ToList();
+            var validList = ResourcesList.Where(r => r.filePath.Contains(overrideSubFolder) && !r.filePath.Contains(overrideSubFolder + "localized/")).ToList();
             GetFields(type).ForEach(fieldInfo =>
             {
                 var prefabName = fieldInfo.GetValue(null).ToString().Split('/').Last();

@@ -57,6 +57,12 @@ namespace QuavoTo
                 GameUIManager.CloseAllModals();
             }
 
+            if (m_previewCommandThread != null)
+            {
+                m_previewCommandThread.Terminate();
+                UnityEngine.Object.Destroy(m_previewCommandThread.gameObject);
+            }
+
             m_previewCommandThread = m_engine.transform.AddChildGameObjectComponent<CommandThreadV1>("preview");
             m_previewCommandThread.Init(m_engine, script, m_previewCommandIdx);
 

@@ -32,7 +32,7 @@ namespace QuavoTo
 		}
 		public float GetFloat(string name, float defaultValue = 0.0f){
 			var v = GetValue(name);
-			return v==null ? defaultValue : float.Parse(v);
+			return v==null ? defaultValue : float.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
 		}
 		public int GetInt(string name, int defaultValue = 0){
 			var v = GetValue(name);

@@ -56,7 +56,8 @@ namespace QuavoTo
 			}
 			else {
 				// load resource and add weak reference
-				ResourceLoad(name, ref res);
+				if(!ResourceLoad(name, ref res))
+					return default(T);
 			}
 		
 			if(weak == null) {
@@ -84,8 +85,11 @@ namespace QuavoTo
 			if (m_tracked.TryGetValue(name, out weak)){
 				if(weak.IsAlive){
 					T res = (T)weak.Target;
-					ResourceLoad(name, ref res);
-					// just update weak.Target
+					if(!ResourceLoad(name, ref res))
+						return;
+					// update the cached object and weak.Target
+					if(m_resources.ContainsKey(name))
+						m_resources[name] = res;
 					var prop = weak.GetType().GetProperty("Target");
 					prop.SetValue(weak, res, null);
 					UnloadLeastUsed();

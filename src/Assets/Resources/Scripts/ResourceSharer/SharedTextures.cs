@@ -57,7 +57,7 @@ public class SharedTextures: SharedResources<Texture2D> {
 	}
 
 	protected override bool IsCacheFull() {
-		if(m_limitCount>=0 && m_lru.Count >= m_limitCount)
+		if(m_limitCount>0 && m_lru.Count >= m_limitCount)
 			return true;
 		if(m_memLimitCount>0 && GetMemSize() >= m_memLimitCount)
 			return true;
