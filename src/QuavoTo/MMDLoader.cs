@@ -322,7 +322,7 @@ namespace QuavoTo
                             if (texIdx >= 0 && textures[texIdx] != null)
                             {
                                 Texture2D tex = textures[texIdx];
-                                tex.wrapModeU =  tex.wrapModeW = TextureWrapMode.Repeat;
+                                tex.wrapModeU =  tex.wrapModeV = TextureWrapMode.Repeat;
                                 mat.SetTexture("_MainTex", textures[texIdx]);
                             }
 

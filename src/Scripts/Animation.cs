@@ -153,7 +153,8 @@ namespace QuavoTo
         public Curve<T> GetCurve<T>(string name)
         {
             object cached;
-            if (m_typed.TryGetValue(name, out cached))
+            var key = typeof(T).Name + ":" + name;
+            if (m_typed.TryGetValue(key, out cached))
             {
                 return cached as Curve<T>;
             }
@@ -163,7 +164,7 @@ namespace QuavoTo
             {
                 curve = Build<T>(raw);
             }
-            m_typed[name] = curve;
+            m_typed[key] = curve;
             return curve;
         }
 

@@ -605,7 +605,7 @@ namespace QuavoTo
         static Color ParseColor(string text)
         {
             var color = Color.white;
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrWhiteSpace(text))
             {
                 return color;
             }

@@ -155,14 +155,20 @@ namespace QuavoTo
 				{
 					var layer = GetLayer(layerName);
 					if (layer == null)
+					{
+						GameObject.Destroy(go);
 						return null;
+					}
 					layer.root.AddChild(go);
 				}
 				else
 				{
 					var parent = m_parent.GetOrAdd(layerName);
 					if (parent == null)
+					{
+						GameObject.Destroy(go);
 						return null;
+					}
 					parent.transform.AddChild(go);
 				}
 				go.SetActive(m_visible);
@@ -465,6 +471,8 @@ namespace QuavoTo
 							atlasData.imagePath = UnityFactoryHelper.GetTextureAtlasImagePath(texPath, atlasData.imagePath);
 
 							var tex2d = m_textures.Load(atlasData.imagePath + ".png");
+							if (tex2d == null)
+								break;
 							var texMat = UnityFactoryHelper.GenerateMaterial("UI/Default", tex2d.name + "_UI_Mat", tex2d);
 
 							if (atlasData.width < 2)
@@ -1216,6 +1224,7 @@ namespace QuavoTo
 							test.ReadPixels(new Rect(0, 0, 1, 1), 0, 0);
 							test.Apply();
 							var color = test.GetPixel(0, 0);
+							GameObject.Destroy(test);
 							RenderTexture.active = rtOld;
 							RenderTexture.ReleaseTemporary(rt);
 							if (color.a <= 0)
@@ -1654,19 +1663,19 @@ namespace QuavoTo
 					{
 						var unit = orignalMemory[orignalMemory.Length - 2];
 						int count;
-						if (int.TryParse(orignalMemory.Substring(0, orignalMemory.Length - 2), out count))
+						if (int.TryParse(orignalMemory.Substring(0, orignalMemory.Length - (char.IsDigit(unit) ? 1 : 2)), out count))
 						{
 							if (unit == 'm')
 							{
-								count = count * 1024 * 1024;
+								count = (int)Math.Min(count * 1024L * 1024, int.MaxValue);
 							}
 							else if (unit == 'k')
 							{
-								count = count * 1024;
+								count = (int)Math.Min(count * 1024L, int.MaxValue);
 							}
 							else if (unit == 'g')
 							{
-								count = count * 1024 * 1024 * 1024;
+								count = (int)Math.Min(count * 1024L * 1024 * 1024, int.MaxValue);
 							}
 							m_textures.MemLimitCount = count;
 							m_textures.LimitCount = -1;

@@ -222,6 +222,7 @@ namespace QuavoTo
                 string path = GetCachePath(url);
                 var texture = m_textures.Load(path);
                 cb(texture);
+                return;
             }
             StartCoroutine(_DownloadTexture(url, param, cb, progressCB, cbFailed));
         }

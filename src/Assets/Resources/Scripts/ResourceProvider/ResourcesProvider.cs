@@ -35,6 +35,10 @@ public class ResourcesProvider {
 					offset = 2;
 					encoding = System.Text.Encoding.BigEndianUnicode; // UTF-16BE
 				}
+				else if(data.Length>1 && data[0]==0xff && data[1]==0xfe){
+					offset = 2;
+					encoding = System.Text.Encoding.Unicode; // UTF-16LE
+				}
 				if(encoding != null){
 					var tmp = new byte[data.Length-offset];
 					System.Buffer.BlockCopy(data, offset, tmp, 0, tmp.Length);
