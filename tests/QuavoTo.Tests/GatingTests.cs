@@ -148,5 +148,30 @@ namespace QuavoTo.Tests
             game.Until(() => read == null && Gm.IsInGame && Gm.ActiveThread != null, "chapter 1 again");
             Assert.Equal((1, 0, 0), (Gm.LoadedSaveData.ChapterId, Gm.LoadedSaveData.Point, game.Server.User.Ticket));
         }
+
+        // The local save gone while a chapter modal is open (the server keeps it): the modal still opens or restarts the chapter.
+        [Theory]
+        [InlineData(0, typeof(ModalComingSoon), "BtnRestartEpisode", 1)]
+        [InlineData(1.1, typeof(ModalAheadRead), "BtnRestartEpisode", 1)]
+        [InlineData(1.1, typeof(ModalAheadRead), "BtnStartEpisode", 2)]
+        [InlineData(2.1, typeof(ModalChapterEnd), "BtnContinue", 2)]
+        [InlineData(2.1, typeof(ModalChapterStart), "BtnRestartChapter", 1)]
+        [InlineData(2.1, typeof(ModalChapterStart), "BtnContinue", 2)]
+        public void WithoutALocalSaveTheModalsStillOpenTheChapter(double days, Type modal, string button, int chapter)
+        {
+            using var game = new Game();
+            EndChapter1(game, days);
+            lock (game.Server) game.Server.User.Ruby = 3;
+            if (modal == typeof(ModalChapterStart))
+            {
+                Gm.EndGame();
+                game.Until(() => !Gm.IsInGame && Host.Find("BtnPlay") != null, "the main menu");
+            }
+            if (days > 0) Start(game, () => UnityEngine.Object.FindObjectOfType(modal) != null, modal.Name);
+            var shown = UnityEngine.Object.FindObjectOfType(modal);
+            Gm.DeleteSaveData(1, 2, 1);
+            if (chapter == 1) Confirm(game, button); else Host.Press(button);
+            game.Until(() => shown == null && Gm.IsInGame && Gm.LoadedSaveData.ChapterId == chapter && !Gm.LoadedSaveData.IsReachChapterEnd, "chapter " + chapter);
+        }
     }
 }

@@ -157,20 +157,22 @@ namespace QuavoTo
                 if (dmd != null && emd != null)
                 {
                     var last_chapter = 1;
+                    var saveSlot = 1;
                     var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
                     if (saveData != null)
                     {
                         last_chapter = saveData.ChapterId;
+                        saveSlot = saveData.SaveSlot;
                     }
 
                     last_chapter += 1;
 
                     var loading = GlobalSceneManager.ShowLoading();
-                    SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, last_chapter, saveData.SaveSlot, () =>
+                    SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, last_chapter, saveSlot, () =>
                     {
                         if (loading != null) loading.Hide();
                         Hide();
-                        saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, saveData.SaveSlot);
+                        saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, saveSlot);
                         if (saveData != null)
                         {
                             SingletonMonoBehaviour<GameManager>.Instance.StartGame(dmd, saveData);
@@ -192,10 +194,12 @@ namespace QuavoTo
             if (dmd != null && emd != null)
             {
                 var chapterId = 1;
+                var saveSlot = 1;
                 var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
                 if (saveData != null)
                 {
                     chapterId = saveData.ChapterId;
+                    saveSlot = saveData.SaveSlot;
                 }
 
                 if (SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.TicketNum > 0 || chapterId == 1)
@@ -204,11 +208,11 @@ namespace QuavoTo
                     System.Action action = () =>
                     {
                         var loading = GlobalSceneManager.ShowLoading();
-                        SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryRestart(dmd.DramaId, emd.EpisodeId, chapterId, saveData.SaveSlot, () =>
+                        SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryRestart(dmd.DramaId, emd.EpisodeId, chapterId, saveSlot, () =>
                         {
                             if (loading != null) loading.Hide();
                             Hide();
-                            saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, saveData.SaveSlot);
+                            saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, saveSlot);
                             if (saveData != null)
                             {
                                 SingletonMonoBehaviour<GameManager>.Instance.StartGame(dmd, saveData);

@@ -108,10 +108,12 @@ namespace QuavoTo
                 if (dmd != null && emd != null)
                 {
                     var chapterId = 1;
+                    var saveSlot = 1;
                     var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
                     if (saveData != null)
                     {
                         chapterId = saveData.ChapterId;
+                        saveSlot = saveData.SaveSlot;
                     }
 
                     if (SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.TicketNum > 0 || chapterId == 1)
@@ -119,11 +121,11 @@ namespace QuavoTo
                         GlobalSceneManager.ShowConfirmModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("RESTART_CONFIRM_MESSAGE"), () =>
                         {
                             var loading = GlobalSceneManager.ShowLoading();
-                            SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryRestart(dmd.DramaId, emd.EpisodeId, chapterId, saveData.SaveSlot, () =>
+                            SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryRestart(dmd.DramaId, emd.EpisodeId, chapterId, saveSlot, () =>
                             {
                                 if (loading != null) loading.Hide();
                                 Hide();
-                                saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, saveData.SaveSlot);
+                                saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, saveSlot);
                                 if (saveData != null)
                                 {
                                     SingletonMonoBehaviour<GameManager>.Instance.StartGame(dmd, saveData);

@@ -118,23 +118,25 @@ namespace QuavoTo
                     {
                         // get chapter current has play
                         int chapterId = 1; // default start at chapter 1
+                        int saveSlot = 1;
                         UserSaveData saveData = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
                         if (saveData != null)
                         {
                             chapterId = saveData.ChapterId;
+                            saveSlot = saveData.SaveSlot;
                         }
 
                         // Get next chapter to request open
                         chapterId += 1;
 
                         GNUIBase loading = GlobalSceneManager.ShowLoading(true);
-                        ApiManager.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, chapterId, saveData.SaveSlot, () =>
+                        ApiManager.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, chapterId, saveSlot, () =>
                         {
                             if (loading != null) loading.Hide();
                             Hide();
 
                             // Resume game
-                            saveData = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, saveData.SaveSlot);
+                            saveData = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, saveSlot);
                             if (saveData != null)
                                 GameManager.Instance.StartGame(dmd, saveData);
                         }, () =>
