@@ -78,6 +78,8 @@ namespace QuavoTo.Tests
             Host.Press("BtnContinue");
             game.Until(Shown<ModalNotEnoughTicket>, "not enough tickets");
             Assert.Matches(@"^0[34]:\d\d:\d\d$", Countdown(game));
+            Host.RunFor(1.5f);
+            Assert.InRange(Host.Find("CoolDownObj").transform.localScale.x, 0.7f, 1.3f);
             Host.Press("BtnGetMore");
             game.Until(Shown<ShopProductItem>, "the ticket shop");
             Assert.True(Host.Find("ticketsToggle").GetComponent<Toggle>().isOn);

@@ -165,6 +165,10 @@ namespace QuavoTo
             var tab = this.NavBar.GetToggles().FirstOrDefault(t => (t.name == toggleName));
             if ((bool)tab)
             {
+                if (tab.isOn)
+                {
+                    this.OnTabChange(tab);
+                }
                 tab.isOn = true;
             }
         }

@@ -61,18 +61,22 @@ namespace QuavoTo
         public void Refresh()
         {
 			if (UserDataManager.Instance.IsRefillingTicket()) {
+				bool opening = !m_CoolDownObj.activeSelf;
 				m_CoolDownObj.SetActive(true);
 				int time = (int)UserDataManager.Instance.GetTimeTillRefillTicekt();
 				if(time>=0)
 				{
-                    Action onComplete = () => { };
-                    m_CoolDownObj.transform.localScale = Vector3.one;
-                    iTween.ScaleFrom(m_CoolDownObj, iTween.Hash("scale",Vector3.zero, "oncomplete",onComplete));
+                    if (opening)
+                    {
+                        Action onComplete = () => { };
+                        m_CoolDownObj.transform.localScale = Vector3.one;
+                        iTween.ScaleFrom(m_CoolDownObj, iTween.Hash("scale",Vector3.zero, "oncomplete",onComplete));
+                    }
                     TimeSpan ts = TimeSpan.FromSeconds(time);
                     m_CoolDownTime.text = string.Format("{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds);
                     if (ts.Seconds % 5 == 0)
                     {
-                        transform.localScale = Vector3.one;
+                        m_CoolDownObj.transform.localScale = Vector3.one;
                         iTween.PunchScale(m_CoolDownObj, new Vector3(0.2f, 0.3f), 1);
                     }
 					

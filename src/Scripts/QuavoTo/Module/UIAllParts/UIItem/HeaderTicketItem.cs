@@ -66,7 +66,7 @@ namespace QuavoTo
 		}
 
 		//refillTimeが-1以外の正の整数値かチェック
-		private static bool isOpen = false;
+		private bool isOpen = false;
 		public void OpenOrSetCounter(int refillTime)
 		{
             m_CoolDownObj.SetActive (true);
@@ -85,7 +85,7 @@ namespace QuavoTo
 				m_CoolDownTime.text = string.Format("{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds);
 				if (ts.Seconds % 5 == 0) 
 				{
-					this.transform.localScale = Vector3.one;
+					m_CoolDownObj.transform.localScale = Vector3.one;
 					iTween.PunchScale(m_CoolDownObj, new Vector3(0.2f, 0.3f), 1f);
 				}
 			}
