@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DragonBones;
 using System.IO;
 using Transform = UnityEngine.Transform;
@@ -601,7 +602,7 @@ namespace QuavoTo
 							for (int i = 0; i < times.Length; i++)
 							{
 								float v;
-								if (!float.TryParse(stimes[i], out v))
+								if (!float.TryParse(stimes[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
 									v = 0;
 								times[i] = (int)(v * 1000);
 								if (times[i] == 0)

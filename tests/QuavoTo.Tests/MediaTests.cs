@@ -333,6 +333,7 @@ namespace QuavoTo.Tests
         public void EditorStartRunsAScriptOrThePacksManifestAndAppliesSceneStates()
         {
             using var game = new Game();
+            Assert.Null(Say("{'cmd_':'ApplySceneState','state':{}}")); // before any module registers
             game.Server.User.Nicknames[1] = "Kai";
             game.Until(() => Line == "The rain had not stopped for three days.", "the first episode");
             var pack = Path.Combine(Host.CachePath, "pack.zip");

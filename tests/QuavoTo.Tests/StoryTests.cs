@@ -1,4 +1,6 @@
+using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -69,6 +71,13 @@ namespace QuavoTo.Tests
             Assert.NotNull(CanvasManager.Instance.transform.GetComponentsInChildren<SpriteRenderer>().SingleOrDefault(s => s.name == "bg"));
             Assert.True(Playing("BGM", "music"));
             Assert.Equal(3, Cmd);
+            // a fade started while a FadeTask waits on another ends that task
+            var fade = GameUIManager.Instance.FadeScreen;
+            bool done = false;
+            IEnumerator Out() { yield return fade.FadeTask(FadeScreenUI.FADE_TYPE.OUT); done = true; }
+            Gm.StartCoroutine(Out());
+            fade.Fade(FadeScreenUI.FADE_TYPE.IN);
+            game.Until(() => done, "the replaced fade's task");
         }
 
         [Fact]
@@ -167,6 +176,23 @@ namespace QuavoTo.Tests
             Host.RunFor(1);
             Assert.Equal(26, Cmd);
             Tap(game, "Three.");
+        }
+
+        [Fact]
+        public void ScriptDecimalsReadTheSameUnderACommaLocale()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using var game = Start();
+                Own(game, "camera_move(100, 50, 1.5, 0)\nquake(0.5, v, 5)\nOne.", "");
+                game.Until(() => Line == "One.", "the first line");
+                Host.RunFor(1);
+                var camera = CameraManager.Instance.GetCamera(CameraManager.CAMERA_TYPE.CHARACTER).transform;
+                for (int i = 0; i < 3; i++, Host.Frame()) Assert.Equal((1.5f, 0f), (CanvasManager.CameraScale, camera.localPosition.y));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]
@@ -300,6 +326,11 @@ namespace QuavoTo.Tests
                 Assert.Contains("<color=#FF1B00>ID : 17 Mina:Nice to meet you, [name].</color>", GameUIManager.Instance.ModalWrap.GetComponentsInChildren<Text>().Select(t => t.text));
                 Assert.True(Host.Press("ID : 19 NARRATOR:The prologue ends here."));
                 game.Until(() => Line == "The prologue ends here." && Cmd == 19, "the listed command");
+                // a restart while the restarted thread still waits to play
+                Gm.ResumeGame(4);
+                game.Until(() => Cmd == 4 && Gm.ActiveThread.STATUS == COMMAND_STATUS.READY_TO_PLAY, "the thread ready at 4");
+                Gm.ResumeGame(17);
+                game.Until(() => Line == "Nice to meet you, Kai." && Cmd == 17, "the second restart");
             }
             finally { Host.IsDebugBuild = false; }
         }

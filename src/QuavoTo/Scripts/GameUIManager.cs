@@ -155,7 +155,10 @@ namespace QuavoTo
 		private void UpdateTextBoxVisible()
 		{
 			bool textBoxVisible = !m_textBoxHidden && !m_paused;
-			GameUIManager.Instance.GameUI?.visible = textBoxVisible;
+			if (GameUIManager.Instance.GameUI != null)
+			{
+				GameUIManager.Instance.GameUI.visible = textBoxVisible;
+			}
 			if (m_textBoxVisible == textBoxVisible)
 			{
 				return;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -404,7 +405,7 @@ namespace QuavoTo
         protected static float ParseFloat(string s, float def)
         {
             float result;
-            if (float.TryParse(s, out result))
+            if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                 return result;
             return def;
         }

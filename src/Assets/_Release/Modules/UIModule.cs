@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 using UnityEngine;
@@ -111,9 +112,9 @@ namespace QuavoTo
                     var p = new ImmediateState.QuakeEvent();
                     if(args.Count > 2)
 					{
-						p.duration = Convert.ToSingle(args[0]);
+						p.duration = Convert.ToSingle(args[0], CultureInfo.InvariantCulture);
 						p.type = ((String)args[1]).Contains("v") ? CameraManager.QUAKE_TYPE.VERTICAL : CameraManager.QUAKE_TYPE.HORIZONTAL;
-						p.strength = Convert.ToSingle(args[2]);
+						p.strength = Convert.ToSingle(args[2], CultureInfo.InvariantCulture);
                     }
                     state.Immediate<ImmediateState>().quake = p;
                 }

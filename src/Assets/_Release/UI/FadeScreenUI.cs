@@ -15,6 +15,7 @@ public class FadeScreenUI : GNUIGameWindow
 	}
 
 	public Image fimage;
+	int fadeCount;
 
     public override void Init()
     {
@@ -40,6 +41,7 @@ public class FadeScreenUI : GNUIGameWindow
 		fimage.gameObject.SetActive(true);
 		fimage.color = (fcolor == FADE_COLOR.BLACK) ? Color.black : Color.white;
 		iTween.StopByName("screenFade");
+		fadeCount++;
 		System.Action callback = () => {
 			if(ftype == FADE_TYPE.IN)
 				fimage.gameObject.SetActive(false);
@@ -56,7 +58,9 @@ public class FadeScreenUI : GNUIGameWindow
 	{
 		bool fading = true;
 		Fade(ftype, ftime, () => {fading = false;}, fcolor);
-		while (fading)
+		int fade = fadeCount;
+		// a later fade stops this one's tween before its callback
+		while (fading && fade == fadeCount)
 			yield return null;
 	}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -73,7 +74,7 @@ namespace QuavoTo
 								if (l.ParseKey(n.Key, n.Value))
 									continue;
 								if (n.Key == "time")
-									float.TryParse(n.Value, out move);
+									float.TryParse(n.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out move);
 								else if (n.Key == "ease")
 									ease = n.Value;
 							}

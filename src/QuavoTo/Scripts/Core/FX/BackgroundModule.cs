@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using System.Xml.Serialization;
 
@@ -100,7 +101,7 @@ namespace QuavoTo
                     float fadeTime = 0;
                     if (args.Count > 0 && !string.IsNullOrEmpty(args[0]))
                     {
-                        float.TryParse(args[0], out fadeTime);
+                        float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out fadeTime);
                     }
                     state.Permanent<PermanentState>().fadeTime = fadeTime;
                     break;
@@ -257,6 +258,7 @@ namespace QuavoTo
                     m_fadeState = FadeState.FADE_IN;
                     SetBackground(imm.fade.to);
                     CanvasManager.SetColor("background", Color.black);
+                    m_fadeToBackground = Clone(imm.fade.to);
                 }
                 else
                 {

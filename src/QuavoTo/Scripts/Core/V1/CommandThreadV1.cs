@@ -131,6 +131,10 @@ namespace QuavoTo.V1
 
             while (STATUS != COMMAND_STATUS.PLAYING)
             {
+                if (STATUS == COMMAND_STATUS.TERMINATING)
+                {
+                    yield break;
+                }
                 yield return null;
             }
 
@@ -168,7 +172,7 @@ namespace QuavoTo.V1
                             yield return ApplyState();
 
                             bool choosen = false;
-                            while (!choosen)
+                            while (!choosen && STATUS != COMMAND_STATUS.TERMINATING)
                             {
                                 if (Input.GetMouseButtonDown(0))
                                 {

@@ -103,7 +103,7 @@ namespace QuavoTo {
 
             public void FromJson(string t)
             {
-                m_modules.ForEach(delegate(Module module)
+                m_modules?.ForEach(delegate(Module module)
                 {
                     module.StateFromJSON(t, this);
                 });
