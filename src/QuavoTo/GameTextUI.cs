@@ -269,7 +269,14 @@ namespace QuavoTo
                 {
                     if (tags[i].from < length)
                     {
-                        if (tags[i].to >= 0) result = result.Insert(tags[i].to > length ? length : tags[i].to, tags[i].close);
+                        if (tags[i].to >= 0)
+                        {
+                            // the inner tags, put in already, move this one's end on
+                            int to = tags[i].to > length ? length : tags[i].to, at = to;
+                            for (int j = i + 1; j < tags.Count; j++)
+                                if (tags[j].from < to) at += tags[j].open.Length + tags[j].close.Length;
+                            result = result.Insert(at, tags[i].close);
+                        }
                         result = result.Insert(tags[i].from, tags[i].open);
                     }
                 }

@@ -243,8 +243,8 @@ namespace QuavoTo
 			if (!GameUI)
 			{
 				PrefabManager.LoadPrefab(ENGINE_V1_COMPONENT.GAME_UI, wrap, (GameObject instance) => {
-					var i18n = instance.gameObject.GetComponent<I18nComponent>() ?? instance.gameObject.AddComponent<I18nComponent>();
-					var script = instance.GetComponent<GameUI>() ?? instance.AddComponent<GameUI>();
+					var i18n = instance.gameObject.GetComponentCreateIfMissing<I18nComponent>();
+					var script = instance.GetComponentCreateIfMissing<GameUI>();
 					this.GameUI = script;
 					this.GameUI.Init();
 					this.GameUI.GenericBtnsMap(null);

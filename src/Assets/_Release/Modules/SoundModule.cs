@@ -78,13 +78,13 @@ namespace QuavoTo
 
             case "ambient":
                 {
-                    state.Permanent<PermanentState>().ambient = args[0];
+                    state.Permanent<PermanentState>().ambient = args.Count > 0 ? args[0] : null;
                 }
                 break;
 
             case "bgm":
                 {
-                    state.Permanent<PermanentState>().bgm = args[0];
+                    state.Permanent<PermanentState>().bgm = args.Count > 0 ? args[0] : null;
                 }
                 break;
 

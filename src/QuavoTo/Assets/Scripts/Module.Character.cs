@@ -170,10 +170,12 @@ namespace QuavoTo
 						{
 							chara.animation = n.Value;
 							chara.animationLoop = true;
+							continue;
 						}
 						else if (n.Key == "flip")
 						{
 							chara.flip = ParseBool(n.Value, true);
+							continue;
 						}
 						else if (chara.location.ParseKey(n.Key, n.Value))
 						{
