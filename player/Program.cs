@@ -62,11 +62,11 @@ namespace QuavoTo.Player
                 case "press": ok = Host.Press(line.Substring("press".Length).Trim()); break;
                 case "tap": ok = Host.Tap(); break;
                 case "key": ok = Enum.TryParse(arg, true, out KeyCode key); if (ok) Host.PressKey(key); break;
-                case "type": ok = Host.Type(arg, rest); break;
-                case "slider": ok = Host.SetSlider(arg, float.Parse(rest, CultureInfo.InvariantCulture)); break;
-                case "toggle": ok = Host.SetToggle(arg, rest == "on"); break;
-                case "dropdown": ok = Host.SetDropdown(arg, int.Parse(rest)); break;
-                case "wait": return now + double.Parse(arg, CultureInfo.InvariantCulture);
+                case "type": ok = arg != null && Host.Type(arg, rest); break;
+                case "slider": ok = float.TryParse(rest, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var v) && Host.SetSlider(arg, v); break;
+                case "toggle": ok = arg != null && Host.SetToggle(arg, rest == "on"); break;
+                case "dropdown": ok = int.TryParse(rest, out var index) && Host.SetDropdown(arg, index); break;
+                case "wait": if (double.TryParse(arg, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var s)) return now + s; Console.WriteLine(Help); break;
                 case "quit": return -1;
                 default: Console.WriteLine(Help); break;
             }

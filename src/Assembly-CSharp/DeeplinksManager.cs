@@ -20,7 +20,7 @@ public class DeeplinksManager : SingletonMonoBehaviour<DeeplinksManager>
         Dictionary<string, string> param = new Dictionary<string, string>();
         if (query.Length > 0)
         {
-            param = query.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => (p.Length > 1 ? Uri.UnescapeDataString(p[1]) : null));
+            param = query.Split('&').Select(p => p.Split('=')).GroupBy(p => p[0], (k, g) => g.First()).ToDictionary(p => p[0], p => (p.Length > 1 ? Uri.UnescapeDataString(p[1]) : null));
         }
         if (!string.IsNullOrEmpty(host))
         {

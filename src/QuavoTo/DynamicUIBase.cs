@@ -83,8 +83,7 @@ namespace QuavoTo
             {
                 Application.OpenURL(key.Substring(UrlPrefix.Length));
             }
-
-            if (key.Left(TransitionSufix.Length) == TransitionSufix)
+            else if (key.Left(TransitionSufix.Length) == TransitionSufix)
             {
                 ScreenChange(key.Substring(TransitionSufix.Length));
             }

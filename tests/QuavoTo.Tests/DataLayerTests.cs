@@ -32,6 +32,8 @@ namespace QuavoTo.Tests
             Assert.False(files.ReadBinary(new UserDramaSaveData(path)));
             File.WriteAllBytes(path, new byte[] { 1, 2, 3 });
             Assert.False(files.ReadBinary(new UserSaveData(path)));
+            GameManager.DeleteAllSaveData();
+            Assert.False(files.Exists(path));
         }
 
         [Fact]

@@ -65,9 +65,11 @@ namespace QuavoTo.Tests
         public void NicknameOkStaysDisabledUntilTheNameIsValid()
         {
             using var game = StartAtMenu();
+            UserDataManager.Instance.UserLocal.DefaultName = " Bob";
             Host.Press("BtnUserSettings");
             game.Until(() => Host.Find("m_okButton") != null, "the nickname input");
             var ok = Host.Find("m_okButton").GetComponent<Button>();
+            Assert.False(ok.interactable);
             foreach (var bad in new[] { "", "  ", " Bob", new string('x', 40) })
             {
                 Assert.True(Host.Type("m_inputField", bad));
@@ -99,6 +101,13 @@ namespace QuavoTo.Tests
         public void ContinueStartsTheFirstEpisodeAndNewGameResetsItOnTheServerThenPlays()
         {
             using var game = StartAtMenu();
+            // no save yet: the new game starts at once
+            Host.Press("BtnNewGame");
+            game.Until(() => Host.Find("cancel") != null, "the reset confirmation");
+            Host.Press("BtnOK");
+            game.Until(InGame, "the new game");
+            GameManager.Instance.EndGame();
+            game.Until(() => Screen() == "MainMenu", "the main menu");
             Host.Press("BtnContinueGame");
             game.Until(InGame, "the first episode");
             var first = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName()).EpisodeList.First().EpisodeId;

@@ -77,9 +77,16 @@ namespace QuavoTo.Tests
             game.Until(() => UIManager.GetActiveScreen()?.name.StartsWith("TopScreen") == true, "the top screen");
             Press(game, "BtnSearch");
             Host.Frame();
-            Assert.True(Host.Type("InputField", "rainy"));
+            lock (game.Server)
+            {
+                // typing on while the first search is still unanswered
+                Assert.True(Host.Type("InputField", "rain"));
+                Host.RunFor(0.5f);
+                Host.Type("InputField", "rainy");
+                Host.RunFor(0.5f);
+            }
+            game.Until(() => game.Server.Calls.Any(c => (string)c["id"] == "020005" && (string)c["keyword"] == "rainy"), "the last text's search");
             game.Until(() => Host.Find("SearchScreen(Clone)/ScrollView/Content/DramaGroupItem(Clone)") != null, "the search result");
-            Assert.Contains(game.Server.Calls, c => (string)c["id"] == "020005" && (string)c["keyword"] == "rainy");
             Press(game, "DramaGroupItem(Clone)");
             game.Until(() => Open(WindowName.PRODUCT_PAGE), "the drama page");
             Press(game, "BtnBack");
@@ -361,8 +368,11 @@ namespace QuavoTo.Tests
             Press(game, "block");
             game.Until(() => Host.Find("ModalDramaRecommend(Clone)") == null, "the recommend modal closed");
 
-            Object.Instantiate(Resources.Load<GameObject>("Prefabs/Windows/TutorialRecommendPageWindow"));
+            var window = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Windows/TutorialRecommendPageWindow"));
             See(game, "The Sample Drama");
+            window.GetComponent<TutorialRecommendPageWindow>().Resume();
+            Host.Frame();
+            Assert.Single(window.GetComponentsInChildren<TutorialThumbnailItem>());
             Press(game, "TutorialThumbnail(Clone)");
             game.Until(() => Gm.IsInGame && Gm.LoadedSaveData?.EpisodeId == 1, "the prologue");
             Assert.Contains(game.Server.Calls, c => (string)c["id"] == "011002" && ((string)c["json"]).Contains("TUTORIAL_RECOMMEND"));
@@ -408,13 +418,15 @@ namespace QuavoTo.Tests
             NotificationManager.Instance.Notify("A ticket is back", "QuavoTo", 5);
             NotificationManager.Instance.ToastNotify("Saved");
             NotificationManager.Instance.ClearNotification(7);
+            AndroidLocalNotification.SendNotification(8, 1000, "QuavoTo", "Red", _lightColor: new Color(1, 0, 0));
             var calls = AndroidJavaObject.Calls;
             Assert.All(calls, c => Assert.Equal("com.genius.nativehelper.NotificationsController", c.ClassName));
-            Assert.Equal(new[] { "SetLocalNotification", "SetLocalNotification", "ToastNotification", "ClearNotification" }, calls.Select(c => c.Method));
+            Assert.Equal(new[] { "SetLocalNotification", "SetLocalNotification", "ToastNotification", "ClearNotification", "SetLocalNotification" }, calls.Select(c => c.Method));
             Assert.Equal(new object[] { 7, 60000L, "QuavoTo", "Chapter 2 is out", "#FFEB04" }, calls[0].Args.Take(5));
             Assert.Equal(new object[] { 5000L, "QuavoTo", "A ticket is back" }, calls[1].Args.Skip(1).Take(3));
             Assert.Equal(new object[] { "Saved", 1500 }, calls[2].Args);
             Assert.Equal(new object[] { 7 }, calls[3].Args);
+            Assert.Equal((0xFF1493, 0xFF0000), (((int[])calls[0].Args[7])[0], ((int[])calls[4].Args[7])[0]));
 
             bool? login = null, share = null;
             FacebookManager.DoLogin(r => login = r);

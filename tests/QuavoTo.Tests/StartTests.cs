@@ -33,5 +33,15 @@ namespace QuavoTo.Tests
             game.Until(() => Count("010001") == 2, "the login after an hour away");
             Assert.True(GameManager.Instance.IsInGame);
         }
+
+        [Fact]
+        public void PlayerCommandsWithoutTheirValueAreRefusedNotFatal()
+        {
+            var run = typeof(Player.Program).GetMethod("Run", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            foreach (var line in new[] { "wait", "wait x", "slider S", "slider S x", "dropdown D", "dropdown D x", "type", "toggle" })
+            {
+                Assert.Equal(2.0, run.Invoke(null, new object[] { line, 2.0 }));
+            }
+        }
     }
 }

@@ -113,6 +113,11 @@ namespace QuavoTo
             Application.logMessageReceivedThreaded += HandleLog;
         }
 
+        private void OnDisable()
+        {
+            Application.logMessageReceivedThreaded -= HandleLog;
+        }
+
         public static List<LogMessage> logMessages = new List<LogMessage>();
 
         public struct LogMessage

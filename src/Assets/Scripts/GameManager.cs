@@ -629,8 +629,12 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 		{
 			engine.Manifest = XmlUtil.DeserializeXml<QuavoToManifest>(manifest);
 		}
-		catch (Exception)
+		catch (Exception e)
 		{
+			if (OnError != null)
+			{
+				OnError(e.Message);
+			}
 		}
 		ChapterManifest chapterManifest = GetChapterManifest();
 
@@ -1591,17 +1595,17 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 	{
 		if( FileIOManager.Instance.Exists(DramaSaveDataPath()) )
 		{
-			File.Delete( DramaSaveDataPath() );
+			FileIOManager.Instance.Delete( DramaSaveDataPath() );
 		}
 
 		if( FileIOManager.Instance.Exists(SaveDataPath()) )
 		{
-			File.Delete( SaveDataPath() );
+			FileIOManager.Instance.Delete( SaveDataPath() );
 		}
 
 		if( FileIOManager.Instance.Exists(BackupPath()) )
 		{
-			File.Delete( BackupPath() );
+			FileIOManager.Instance.Delete( BackupPath() );
 		}
 	}
 

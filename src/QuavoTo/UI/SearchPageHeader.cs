@@ -33,11 +33,11 @@ namespace QuavoTo
         }
         public void Update()
         {
-            if (requestMargin < 0 && Dirty)
+            if (requestMargin < 0 && Dirty && !IsRequesting)
             {
                 requestMargin = 0.0f;
                 Dirty = false;
-                if (!string.IsNullOrEmpty(InputText.text) && !IsRequesting)
+                if (!string.IsNullOrEmpty(InputText.text))
                 {
 
                     IsRequesting = true;

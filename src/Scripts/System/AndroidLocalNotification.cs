@@ -18,15 +18,15 @@ public class AndroidLocalNotification
 
     public static int SendNotification(long delayMs, string title, string message, Color32? bgColor = null, string sound = "", long[] vibratePatern = null, Color? _lightColor = null, int blinkOnDur = 1000, int blinkOffDur = 1000, string largeIconBase64 = "", string smallIconBase64 = "")
     {
-        int id = new System.Random().Next();
+        int id = random.Next();
         return SendNotification(id, delayMs, title, message, bgColor, sound, vibratePatern, _lightColor, blinkOnDur, blinkOffDur, largeIconBase64, smallIconBase64);
     }
 
     public static int SendNotification(int id, long delayMs, string title, string message, Color? bgColor = null, string sound = "", long[] vibratePatern = null, Color? _lightColor = null, int blinkOnDur = 1000, int blinkOffDur = 1000, string largeIconBase64 = "", string smallIconBase64 = "")
     {
-        Color lightColor = _lightColor != null ? (Color)_lightColor : new Color(255f, 20f, 147f);
+        Color32 lightColor = _lightColor != null ? (Color32)_lightColor.Value : new Color32(255, 20, 147, 255);
 
-        int lightColorInt = Convert.ToInt32(lightColor.r * 65536 + lightColor.g * 256 + lightColor.b);
+        int lightColorInt = lightColor.r * 65536 + lightColor.g * 256 + lightColor.b;
         string bgColorHex = ColorToHex(bgColor != null ? (Color)bgColor : Color.yellow);
 
         AndroidJavaClass dokiLoveNCClass = new AndroidJavaClass(fullClassName);
@@ -60,4 +60,6 @@ public class AndroidLocalNotification
     }
 
     static string fullClassName = "com.genius.nativehelper.NotificationsController";
+
+    static System.Random random = new System.Random();
 }

@@ -314,6 +314,10 @@ namespace QuavoTo
 						);
 					}
 				}
+				else
+				{
+					Play();
+				}
 			}, () =>
 			{
 				return;

@@ -43,6 +43,10 @@ namespace QuavoTo
 
         private void LoadItems()
         {
+            foreach (Transform child in m_ThumbnailContent)
+            {
+                Destroy(child.gameObject);
+            }
             int i = 1;
             foreach (var m in SingletonMonoBehaviour<MasterDataManager>.Instance.RecommendDramaList)
             {

@@ -51,6 +51,11 @@ namespace QuavoTo
         }
         void Start()
         {
+            // no game manager: Awake has sent the app to GlobalScene, which replaces this scene
+            if (SingletonMonoBehaviour<GameManager>.Instance == null)
+            {
+                return;
+            }
             ChangeScreen("Prefabs/Screens/IndividualScreen");
             GlobalSceneManager.RegisterModalInterface(this);
 

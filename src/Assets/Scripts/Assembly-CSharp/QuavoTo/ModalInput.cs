@@ -36,7 +36,6 @@ namespace QuavoTo
 			if (!m_okButton) {
 				Remap();
 			}
-			ValidateInputField();
 			if (Data != null) {
 				title = Data.ContainsKey ("title") ? (string)Data ["title"] : string.Empty;
 				message = Data.ContainsKey ("message") ? (string)Data ["message"] : string.Empty;
@@ -51,6 +50,7 @@ namespace QuavoTo
 			m_message.SetText (message);
 			m_inputField.placeholder.GetComponent<Text> ().text = placeHolder;
 			m_inputField.text = defaultValue;
+			ValidateInputField();
 			m_inputField.onValueChanged.AddListener (str => {
 				m_text = m_inputField.text;
 				ValidateInputField();

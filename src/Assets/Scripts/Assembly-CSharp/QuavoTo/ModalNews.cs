@@ -37,7 +37,7 @@ namespace QuavoTo
 				OnCall,
 				true,
 				"",
-				(string err) => {},
+				OnError,
 				OnLoad,
 				false
 			);
@@ -90,6 +90,15 @@ namespace QuavoTo
 			if (OnLoadEvents.ContainsKey(url)) {
 				OnLoadEvents [url]();
 				OnLoadEvents.Remove (url);
+			}
+		}
+
+		// a page that fails to load ends its wait as a loaded one would: the mirror and the web view come back
+		void OnError(string err)
+		{
+			foreach (var url in new List<string>(OnLoadEvents.Keys))
+			{
+				OnLoad(url);
 			}
 		}
 

@@ -145,6 +145,7 @@ namespace QuavoTo
             else
             {
                 //bad placement name most likely
+                if (placement.GetName() == OFFERWALL_PLACEMENT_NAME && m_offerWallCBFailed != null) { m_offerWallCBFailed(); }
             }
         }
 

@@ -121,6 +121,10 @@ namespace QuavoTo
                         Execute(new AppCommand() { command = _command, args = _args });
                     }
                 }
+                else
+                {
+                    commands.Add(_command, new AppCommand() { command = _command, args = _args });
+                }
             }
             else
             {

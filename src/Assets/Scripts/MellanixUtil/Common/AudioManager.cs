@@ -142,7 +142,7 @@ namespace QuavoTo
         public static void Stop(AudioGroup.GroupType groupType, float fadeTime = 0f)
         {
             var group = SingletonMonoBehaviour<AudioManager>.Instance.groups.Find(g => g.groupType == groupType);
-            if (group != null) { group.Stop(); }
+            if (group != null) { group.Stop(fadeTime); }
         }
 
         public static void Stop(AudioGroup.GroupType groupType, string channelName, float fadeTime = 0f)
