@@ -66,7 +66,7 @@ namespace QuavoTo
 				case "camera_move":
 					{
 						{
-							float move = 0.0f;
+							float moveTime = 0.0f;
 							string ease = null;
 							var l = new Location();
 							foreach (var n in NamedArgs(args, 0, "x", "y", "scale", "time"))
@@ -74,18 +74,18 @@ namespace QuavoTo
 								if (l.ParseKey(n.Key, n.Value))
 									continue;
 								if (n.Key == "time")
-									float.TryParse(n.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out move);
+									float.TryParse(n.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out moveTime);
 								else if (n.Key == "ease")
 									ease = n.Value;
 							}
 
-							if (move > 0)
+							if (moveTime > 0)
 							{
 								state.Immediate<ImmediateState>().move = new ImmediateState.MoveEvent()
 								{
 									from = state.Permanent<PermanentState>().location.Clone(),
 									to = l.Clone(),
-									time = move,
+									time = moveTime,
 									ease = ease,
 								};
 							}
@@ -192,13 +192,13 @@ namespace QuavoTo
 				applied.effectCamera = state.effectCamera;
 			}
 
-			var move = state_.Immediate<ImmediateState>();
-			if (move.move != null)
+			var immediate = state_.Immediate<ImmediateState>();
+			if (immediate.move != null)
 			{
-				m_move = move.move;
-				m_moveSpeed = 1.0f / move.move.time;
+				m_move = immediate.move;
+				m_moveSpeed = 1.0f / immediate.move.time;
 				m_move.time = 0.0f;
-				SetCameraLocation(move.move.from);
+				SetCameraLocation(immediate.move.from);
 			}
 		}
 
