@@ -80,16 +80,16 @@ namespace QuavoTo
 				case "canvas_reorder":
 					{
 						var objs = state.Permanent<PermanentState>().objects;
-						var obj_arg = NamedArgs(args, 0, "before", "after");
+						var namedArgs = NamedArgs(args, 0, "before", "after");
 						string before = null;
 						string after = null;
-						if (obj_arg.TryGetValue("before", out before) && obj_arg.TryGetValue("after", out after))
+						if (namedArgs.TryGetValue("before", out before) && namedArgs.TryGetValue("after", out after))
 							objs.Reorder(before, after);
 						string back = null;
-						if (obj_arg.TryGetValue("back", out back))
+						if (namedArgs.TryGetValue("back", out back))
 							objs.Reorder(back, null);
 						string front = null;
-						if (obj_arg.TryGetValue("front", out front))
+						if (namedArgs.TryGetValue("front", out front))
 							objs.Reorder(null, front);
 					}
 					break;
