@@ -113,7 +113,7 @@ namespace QuavoTo
                     if(args.Count > 2)
 					{
 						p.duration = Convert.ToSingle(args[0], CultureInfo.InvariantCulture);
-						p.type = ((String)args[1]).Contains("v") ? CameraManager.QUAKE_TYPE.VERTICAL : CameraManager.QUAKE_TYPE.HORIZONTAL;
+						p.type = args[1].Contains("v") ? CameraManager.QUAKE_TYPE.VERTICAL : CameraManager.QUAKE_TYPE.HORIZONTAL;
 						p.strength = Convert.ToSingle(args[2], CultureInfo.InvariantCulture);
                     }
                     state.Immediate<ImmediateState>().quake = p;
