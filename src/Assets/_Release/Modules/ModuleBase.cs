@@ -139,13 +139,12 @@ namespace QuavoTo
                 if (scale < 0.0001f)
                     scale = 1.0f;
 
-                Location ret = new Location {
+                return new Location {
                     x = (influence * (obj.Pos.x * obj.Scale - CanvasManager.Width * 0.5f)) / scale,
                     //(p  * s - W * 0.5) / S
                     y = (influence * (obj.Pos.y * obj.Scale - CanvasManager.Height * 0.5f)) / scale,
                     scale = scale 
                 };
-                return ret;
             }
 
             public static Location Lerp(Location from, Location to, float k, string ease = null)
@@ -244,12 +243,11 @@ namespace QuavoTo
                 if (!string.IsNullOrEmpty(to.id))
                     to = LocationFromId(to.id);
 
-                Location ret = new Location {
+                return new Location {
                     x = from.x + (to.x - from.x) * k,
                     y = from.y + (to.y - from.y) * k,
                     scale = from.scale * Mathf.Pow(2, (Mathf.Log(to.scale / from.scale, 2)) * k)
                 };
-                return ret;
             }
 
             public bool Compare(Location other, float eps = 0.001f)
