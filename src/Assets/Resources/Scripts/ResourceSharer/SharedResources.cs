@@ -22,8 +22,7 @@ namespace QuavoTo
 		public SharedResources (){
 			foreach(var w in m_allSharedResources.Where(w => !w.IsAlive).ToList())
 				m_allSharedResources.Remove(w);
-			var tmp = new System.WeakReference(this);
-			if(!m_allSharedResources.Contains(tmp))
+			if(!m_allSharedResources.Contains(new System.WeakReference(this)))
 				m_allSharedResources.Add(new System.WeakReference(this));
 		}
 	
