@@ -23,7 +23,7 @@ public class SharedSounds: SharedResources<AudioClip> {
 		}
 		
 		var m = new MemoryStream(data);
-		System.Boolean stream = true;
+		bool stream = true;
 		try{
 			clip = RuntimeAudioClipLoader.Manager.Load(
 				m,
