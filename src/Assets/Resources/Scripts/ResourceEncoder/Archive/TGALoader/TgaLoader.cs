@@ -133,16 +133,16 @@ internal class TGALoader{
 				while (i < size) {
 					if (start >= sourceData.Length)
 						return null;
-					int pcket_head = sourceData [start++] & 0xff;
+					int packetHead = sourceData [start++] & 0xff;
 					//RLE chunk.
-					if ((pcket_head & 0x80) != 0)//if first bit is 1
+					if ((packetHead & 0x80) != 0)//if first bit is 1
 					{
 						if (start + bytePerPixel > sourceData.Length)
 							return null;
 						for (int j = 0; j < bytePerPixel; j++) {
 							color [j] = sourceData [start++]; 
 						} 
-						int colorCount = (pcket_head & 0x7f) + 1;
+						int colorCount = (packetHead & 0x7f) + 1;
 						for(int j=0; j<colorCount && i + bytePerPixel <= size; ++j){
 							for(int k=0; k<bytePerPixel; ++k){
 								data[i++] = color[k];
@@ -153,7 +153,7 @@ internal class TGALoader{
 					else
 					{
 						//size to copy
-						int colorCount = (pcket_head + 1) * bytePerPixel;
+						int colorCount = (packetHead + 1) * bytePerPixel;
 						if (start + colorCount > sourceData.Length)
 							return null;
 						for(int j=0; j<colorCount; ++j){
