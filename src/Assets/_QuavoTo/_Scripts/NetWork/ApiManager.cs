@@ -103,12 +103,12 @@ namespace QuavoTo
 
             MessagePackObject req = new MessagePackObject(request);
             // debug
-            string mApiUrl = "https://api.story.example/api";
+            string apiUrl = "https://api.story.example/api";
             if (DebugManager.Instance.IsDebugBuild && UserDataManager.Instance.UseDev)
             {
-                mApiUrl = "https://api.story.example/api";
+                apiUrl = "https://api.story.example/api";
             }
-            NetworkManager.Instance.RequestMsgPack(mApiUrl, req, headers,
+            NetworkManager.Instance.RequestMsgPack(apiUrl, req, headers,
                 (response) =>
                 {
                     if(headers.ContainsKey("X-analytics"))
