@@ -64,7 +64,7 @@ namespace QuavoTo
 
                     string itemName = "Items/DramaGroupItem";
 
-                    if (thumbnail_type_id != 4)
+                    if (thumbnail_type_id != ResourceDataManager.RESOURCE_TYPE.THUMBNAIL_M)
                     {
                         itemName = "Items/DramaHorizontalGroupItem";
                     }
