@@ -485,9 +485,7 @@ namespace QuavoTo
                             };
 
                             mmdik.anim = new GameObject(mmdik.target.name).transform;
-                            Transform t = null;
-                            t = mmdik.anim;
-                            t.SetParent(iksTrans);
+                            mmdik.anim.SetParent(iksTrans);
 
                             for (int i = 0; i < ik.links.Length; ++i)
                             {
