@@ -446,8 +446,8 @@ public class EditorInteractManager : SingletonMonoBehaviour<EditorInteractManage
             }
 
             string scriptURL = msg.GetArg<string>("scriptURL", string.Empty);
-            string base64 = string.IsNullOrEmpty(scriptURL) ? FromBase64(msg.GetArg<string>("scriptBase64", string.Empty)) : ResourcesProvider.LoadText(scriptURL);
-            if (!string.IsNullOrEmpty(base64))
+            string script = string.IsNullOrEmpty(scriptURL) ? FromBase64(msg.GetArg<string>("scriptBase64", string.Empty)) : ResourcesProvider.LoadText(scriptURL);
+            if (!string.IsNullOrEmpty(script))
             {
                 // Start with script
                 string canvasURL = msg.GetArg<string>("canvasURL", string.Empty);
@@ -458,7 +458,7 @@ public class EditorInteractManager : SingletonMonoBehaviour<EditorInteractManage
                     canvasURL = null;
                 }
 
-                GameManager.Instance.StartWithScript(base64, canvasURL, msg.GetArg<int>("command", 0));
+                GameManager.Instance.StartWithScript(script, canvasURL, msg.GetArg<int>("command", 0));
             }
             else if (!string.IsNullOrEmpty(m_manifest))
             {
