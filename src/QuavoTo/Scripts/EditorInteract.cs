@@ -84,9 +84,7 @@ public class EditorInteractManager : SingletonMonoBehaviour<EditorInteractManage
 
         if (string.IsNullOrEmpty(msg.cmd)) return null;
 
-        string result = OnMessage(msg);
-
-        return result;
+        return OnMessage(msg);
     }
 
     private class MessageObject
