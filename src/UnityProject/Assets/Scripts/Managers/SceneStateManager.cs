@@ -101,11 +101,11 @@ namespace QuavoTo {
                 return "{\"" + permanent.name + "\":" + permanent.ToJson() + ",\"" + immediate.name + "\":" + immediate.ToJson() + "}";
             }
 
-            public void FromJson(string t)
+            public void FromJson(string json)
             {
                 m_modules?.ForEach(delegate(Module module)
                 {
-                    module.StateFromJSON(t, this);
+                    module.StateFromJSON(json, this);
                 });
             }
 
