@@ -745,9 +745,9 @@ namespace QuavoTo
 				if (materials.Count == 0)
 					return;
 
-				m_animation = (dt4) =>
+				m_animation = (dt) =>
 				{
-					animTime += dt4;
+					animTime += dt;
 					float angleR = Mathf.Sin((animTime + animOffsetR) * desc.speedR * 0.002f);
 					float angleG = Mathf.Sin((animTime + animOffsetG) * desc.speedG * 0.002f);
 					float angleB = Mathf.Sin((animTime + animOffsetB) * desc.speedB * 0.002f);
@@ -785,7 +785,7 @@ namespace QuavoTo
 				Vector4 persp = new Vector4(perspy < 0 ? 1 + perspy : 1, perspx < 0 ? 1 + perspx : 1,
 											perspy > 0 ? 1 - perspy : 1, perspx > 0 ? 1 - perspx : 1);
 				mat.SetVector("_Perspective", persp);
-				mat.SetVector("_Scale", (Vector2)new Vector2(1.0f / scalex, 1.0f / scaley));
+				mat.SetVector("_Scale", new Vector2(1.0f / scalex, 1.0f / scaley));
 				m_animation = (dt) =>
 				{
 					animTime += dt;
@@ -891,7 +891,7 @@ namespace QuavoTo
 			{
 				if (m_dragonBones == null || string.IsNullOrEmpty(tags))
 					return;
-				string namewithoutdot = "tag";
+				string prefix = "tag";
 				var dict = new Dictionary<string, List<string>>();
 				var ls = tags.Split(',');
 				foreach (var s in ls)
@@ -901,20 +901,20 @@ namespace QuavoTo
 					int sep = s.IndexOf(':');
 					if (sep < 0)
 					{
-						if (!dict.ContainsKey(namewithoutdot))
-							dict.Add(namewithoutdot, new List<string>());
-						dict[namewithoutdot].Add(s);
+						if (!dict.ContainsKey(prefix))
+							dict.Add(prefix, new List<string>());
+						dict[prefix].Add(s);
 					}
 					else
 					{
 						if (sep == 0)
 							continue; // 첫 글자가 :
-						namewithoutdot = s.Substring(0, sep);
+						prefix = s.Substring(0, sep);
 						var stag = s.Substring(sep + 1);
-						if (!dict.ContainsKey(namewithoutdot))
-							dict.Add(namewithoutdot, new List<string>());
+						if (!dict.ContainsKey(prefix))
+							dict.Add(prefix, new List<string>());
 						if (!string.IsNullOrEmpty(stag))
-							dict[namewithoutdot].Add(stag);
+							dict[prefix].Add(stag);
 					}
 				}
 
@@ -1568,8 +1568,7 @@ namespace QuavoTo
 				float orthoSize = camera.orthographicSize * 2;
 				float scale = orthoSize / CanvasManager.m_height;
 
-				var s = new Vector3(scale, scale, 1);
-				root.localScale = s;
+				root.localScale = new Vector3(scale, scale, 1);
 
 				var pos = root.localPosition;
 				pos.x = CanvasManager.m_width * (-0.5f * scale);
@@ -2048,8 +2047,7 @@ namespace QuavoTo
 				var wp = l.camera.ScreenToWorldPoint(pos);
 				float orthoSize = l.camera.orthographicSize * 2;
 				float scale = orthoSize / Height;
-				var canvasPoint = ((Vector2)wp - new Vector2(Width, Height) * (-0.5f * scale)) / scale;
-                return canvasPoint;
+				return ((Vector2)wp - new Vector2(Width, Height) * (-0.5f * scale)) / scale;
 			}
 			return pos;
 		}
