@@ -71,8 +71,7 @@ namespace QuavoTo
 
 			this.AddLine ();
 			this.AddSettingItem (SingletonMonoBehaviour<MasterDataManager> .Instance.I18N ("CONTACT_TITLE"), "items/SettingItems/ContactItem", new System.Action (() => {
-				var parameter = "https://support.studio.example/?user_id=" + SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.identifier;
-				Application.OpenURL (parameter);
+				Application.OpenURL ("https://support.studio.example/?user_id=" + SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.identifier);
 			}));
 
 			this.AddLine ();

@@ -55,8 +55,7 @@ public class AndroidLocalNotification
 
     private static string ColorToHex(Color32 color)
     {
-        string hex = "#" + color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2");
-        return hex;
+        return "#" + color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2");
     }
 
     static string fullClassName = "com.genius.nativehelper.NotificationsController";
