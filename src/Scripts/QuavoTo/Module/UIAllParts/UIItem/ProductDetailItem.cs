@@ -82,7 +82,7 @@ namespace QuavoTo
                     }
                 }
 				var userSaveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, episode.EpisodeId, 1);
-		        ((Component)StartButton).GetComponentInChildren<Text>().text = SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("BUTTON_RESUME");
+		        StartButton.GetComponentInChildren<Text>().text = SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("BUTTON_RESUME");
 		        
 		        if(userSaveData != null)
 		        {
@@ -91,9 +91,9 @@ namespace QuavoTo
 		    }
 			else if(dmd.EpisodeList.Count > 1)
 			{
-		        ((Component)StartButton).GetComponentInChildren<Text>().text = SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("BUTTON_PROLOGUE");
+		        StartButton.GetComponentInChildren<Text>().text = SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("BUTTON_PROLOGUE");
 			}else{
-		        ((Component)StartButton).GetComponentInChildren<Text>().text = SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("BUTTON_START");
+		        StartButton.GetComponentInChildren<Text>().text = SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("BUTTON_START");
 			}
 
 			var fString = SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("EPISODE_PROGRESS");
