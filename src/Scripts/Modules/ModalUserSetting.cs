@@ -23,9 +23,9 @@ namespace QuavoTo
 
         private void ClearObjects()
         {
-            foreach (GameObject m_SettingObj in m_SettingObjList)
+            foreach (GameObject settingObj in m_SettingObjList)
             {
-                Destroy(m_SettingObj);
+                Destroy(settingObj);
             }
             m_SettingObjList.Clear();
         }
