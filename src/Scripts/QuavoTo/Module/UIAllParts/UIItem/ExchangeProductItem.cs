@@ -96,15 +96,15 @@ namespace QuavoTo
 		{
 			m_Title.SetText("x " + epmd.AssetNum);
 			m_Description.SetText(epmd.Description);
-            if (epmd.ExchangeAssetGroupId == 4)
+            if (epmd.ExchangeAssetGroupId == (int)ExchangeProductMasterData.Type.Coin)
             {
                 m_ExchangeAssetNum.SetText (epmd.ExchangeAssetNum.NumFormat () + " pt");
             }
-            else if (epmd.ExchangeAssetGroupId == 3)
+            else if (epmd.ExchangeAssetGroupId == (int)ExchangeProductMasterData.Type.Ticket)
             {
                 m_ExchangeAssetNum.SetText (epmd.ExchangeAssetNum.NumFormat () + " ticket");
             }
-            else if (epmd.ExchangeAssetGroupId == 2)
+            else if (epmd.ExchangeAssetGroupId == (int)ExchangeProductMasterData.Type.Ruby)
             {
                 m_ExchangeAssetNum.SetText (epmd.ExchangeAssetNum.NumFormat () + " ruby");
             }
