@@ -9,7 +9,7 @@ namespace QuavoTo
 	/// </summary>
 	public class I18nMaster
 	{
-		private const int V = 1;
+		private const int FormatVersion = 1;
 
 		public string Version;
 		public int LanguageId;
@@ -21,7 +21,7 @@ namespace QuavoTo
 
 		public void Write(BinaryWriter writer)
 		{
-			writer.Write(V);
+			writer.Write(FormatVersion);
 			writer.Write(Version ?? string.Empty);
 			writer.Write(LanguageId);
 			writer.Write(I18nDict.Count);
@@ -34,8 +34,8 @@ namespace QuavoTo
 
 		public void Read(BinaryReader reader)
 		{
-			int v = reader.ReadInt32();
-			if (v != V)
+			int formatVersion = reader.ReadInt32();
+			if (formatVersion != FormatVersion)
 			{
 				throw new System.Exception("unknown version");
 			}
