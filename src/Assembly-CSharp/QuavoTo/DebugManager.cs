@@ -84,7 +84,7 @@ namespace QuavoTo
 
         public string getOverridablePath(string packagename, string path)
         {
-            return FileUtil.CombinePath(new string[] { "LocalOverload", packagename, path });
+            return FileUtil.CombinePath(new string[] { OverrideRoot, packagename, path });
         }
 
         public bool IsOverridable(string packagename, string path)
