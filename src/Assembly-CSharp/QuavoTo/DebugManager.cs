@@ -74,12 +74,10 @@ namespace QuavoTo
 
         public void InitOverride(string packagename)
         {
-            string text;
         }
 
         public void RefreshOverride(string packagename)
         {
-            string text;
         }
 
         public string getOverridablePath(string packagename, string path)
