@@ -295,8 +295,7 @@ namespace QuavoTo {
         }
 
         public static string ToI18nMasterPath(int languageId) {
-            string path = FileUtil.CombinePath(QuavoTo.FileIOManager.TemporaryCachePath, MASTER_DATA_DIRECTORY, MASTER_LANGUAGE_DIRECTORY, languageId.ToString());
-            return path;
+            return FileUtil.CombinePath(QuavoTo.FileIOManager.TemporaryCachePath, MASTER_DATA_DIRECTORY, MASTER_LANGUAGE_DIRECTORY, languageId.ToString());
         }
     }
 }
