@@ -172,7 +172,7 @@ namespace QuavoTo {
                         var dict = new Dictionary<string, int>();
                         dict["drama_id"] = dramaId;
                         dict["episode_id"] = 0;
-                        dict["thumbnail_type_id"] = 4;
+                        dict["thumbnail_type_id"] = ResourceDataManager.RESOURCE_TYPE.THUMBNAIL_M;
                         gd.BannerList.Insert(0, dict);
                     }
                 }
