@@ -74,17 +74,15 @@ namespace QuavoTo
 
         public void InitOverride(string packagename)
         {
-            string text;
         }
 
         public void RefreshOverride(string packagename)
         {
-            string text;
         }
 
         public string getOverridablePath(string packagename, string path)
         {
-            return FileUtil.CombinePath(new string[] { "LocalOverload", packagename, path });
+            return FileUtil.CombinePath(new string[] { OverrideRoot, packagename, path });
         }
 
         public bool IsOverridable(string packagename, string path)
