@@ -549,9 +549,9 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 		if (assets.Count > 0)
 		{
             float _startTime = Time.realtimeSinceStartup;
-			var co2 = new CoroutineWithData(this, DownloadAssetManifests(assets));
-			yield return co2.Coroutine;
-            if (!co2.IsSuccess)
+			var downloadCo = new CoroutineWithData(this, DownloadAssetManifests(assets));
+			yield return downloadCo.Coroutine;
+            if (!downloadCo.IsSuccess)
             {
                 yield return "failed";
                 yield break;
@@ -599,9 +599,9 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
             {
 				if (int.Parse(engine.Manifest.Engine.Version) == 1)
 				{
-					var co3 = new CoroutineWithData(this, StartGameV1(scriptAsset));
-					yield return co3.Coroutine;
-					if (!co3.IsSuccess)
+					var startCo = new CoroutineWithData(this, StartGameV1(scriptAsset));
+					yield return startCo.Coroutine;
+					if (!startCo.IsSuccess)
 					{
 						yield return "failed";
 						yield break;
@@ -727,7 +727,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 
             if (isSuccess)
 			{
-                bool isDesrialize = true;
+                bool isDeserialized = true;
 				try
 				{
                     byte[] bytes = File.ReadAllBytes(manifestPath);
@@ -755,12 +755,12 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 				}
 				catch (Exception)
 				{
-                    isDesrialize = false;
+                    isDeserialized = false;
 					// ファイル消して
 					FileIOManager.Instance.Delete(manifestPath);
 				}
 
-                if (isDesrialize)
+                if (isDeserialized)
                 {
                     yield return null;
                 }
@@ -1275,11 +1275,11 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
         }
 
 		string buffer = string.Empty;
-		foreach (var iD in historyTextIDs)
+		foreach (var textId in historyTextIDs)
 		{
             foreach (var t in ActiveThread.Commands)
             {
-                if (t.Id != iD) { continue; }
+                if (t.Id != textId) { continue; }
                 // AddContentCommandのみ
                 if (t.GetType() != typeof(ContentCommand)) { continue; }
 
@@ -1754,12 +1754,12 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 			if (DebugManager.Instance.ExportCurrentDrama)
 			{
 				var assets = Engine.Manifest.GetAssets();
-				foreach (var asset2 in assets)
+				foreach (var manifestAsset in assets)
 				{
-					string path = ToDramaAssetPath(asset2.Hash, LoadedDramaData.PackageName);
-					if (File.Exists(path) && !DebugManager.Instance.IsOverridable(LoadedDramaData.PackageName, asset2.Path))
+					string path = ToDramaAssetPath(manifestAsset.Hash, LoadedDramaData.PackageName);
+					if (File.Exists(path) && !DebugManager.Instance.IsOverridable(LoadedDramaData.PackageName, manifestAsset.Path))
 					{
-						string exportPath = DebugManager.Instance.getOverridablePath(LoadedDramaData.PackageName, asset2.Path);
+						string exportPath = DebugManager.Instance.getOverridablePath(LoadedDramaData.PackageName, manifestAsset.Path);
 						FileUtil.CreateDirectoryIfNotExist(exportPath);
 						File.Copy(path, exportPath);
 					}
