@@ -6,6 +6,7 @@ using System.IO;
 using UnityEngine;
 using MsgPack;
 using GameClient;
+using GameStyle;
 
 using QuavoTo.V1;
 
@@ -576,7 +577,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
         {
             foreach(var episode in LoadedDramaData.EpisodeList)
             {
-                if (episode.EpisodeTypeId == 1)
+                if (episode.EpisodeTypeId == (int)GameStyleMasterDefine.EPISODE_TYPE.MAIN_STORY)
                 {
                     var url = episode.GetUrl(6);
 
@@ -981,7 +982,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
                                 message = MasterDataManager.Instance.I18N ("PROLOGUE_END_MESSAGE");
                                 GameUIManager.Instance.OpenPopupConfirm(null, message, () =>
                                 {
-                                    if ( LoadedDramaData.EpisodeList.Any(ep => ep.EpisodeTypeId == 1))
+                                    if ( LoadedDramaData.EpisodeList.Any(ep => ep.EpisodeTypeId == (int)GameStyleMasterDefine.EPISODE_TYPE.MAIN_STORY))
                                     {
                                         GameUIManager.ShowModal (ModalName.MODAL_EPISODE_SELECT, null,
                                             (IDictionary<string,object> data ) =>
@@ -996,7 +997,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
                             },
                             ()=>
                             {
-                                if ( LoadedDramaData.EpisodeList.Any(ep => ep.EpisodeTypeId == 1))
+                                if ( LoadedDramaData.EpisodeList.Any(ep => ep.EpisodeTypeId == (int)GameStyleMasterDefine.EPISODE_TYPE.MAIN_STORY))
                                 {
                                     GameUIManager.ShowModal (ModalName.MODAL_EPISODE_SELECT, null,
                                         (IDictionary<string,object> data ) =>
