@@ -1044,7 +1044,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 			ApiManager.Instance.RequestStoryEnd (LoadedSaveData,
 				() => 
 				{
-					GameManager.Instance.RequestGameStart(LoadedSaveData.DramaId, LoadedSaveData.EpisodeId, 1);
+					GameManager.Instance.RequestGameStart(LoadedSaveData.DramaId, LoadedSaveData.EpisodeId, DEFAULT_SAVE_SLOT);
 				},EndChapter);
 		}
 	}
@@ -1463,7 +1463,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
     // バックアップデータ
     // ------------------------------------------------------------------
     // バックアップデータが存在するか
-    public bool ExistsBackupData(int dramaId, int episodeId, int chapterId, int slot = 1)
+    public bool ExistsBackupData(int dramaId, int episodeId, int chapterId, int slot = DEFAULT_SAVE_SLOT)
     {
         var path = ToBackupPath(dramaId, episodeId, chapterId, slot);
         var data = new UserSaveData(path);
@@ -1484,7 +1484,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 
 
     // 指定チャプター情報に該当するセーブデータに情報を上書きしセーブを保存
-    public bool CopyBackupToSaveIfExists(int dramaId, int episodeId, int chapterId, int slot = 1)
+    public bool CopyBackupToSaveIfExists(int dramaId, int episodeId, int chapterId, int slot = DEFAULT_SAVE_SLOT)
     {
         var path = ToBackupPath(dramaId, episodeId, chapterId, slot);
         var data = new UserSaveData(path);
@@ -1509,7 +1509,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 
 
     // ドラマのバックアップを削除
-    public void DeleteBackupData(int dramaId, int episodeId, int slot = 1)
+    public void DeleteBackupData(int dramaId, int episodeId, int slot = DEFAULT_SAVE_SLOT)
     {
         var directoryPath = ToBackupDirectory(dramaId, episodeId);
         if (!Directory.Exists(directoryPath))
@@ -1527,7 +1527,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
         Directory.Delete(directoryPath, false);
     }
     // ドラマのバックアップを削除
-    public void DeleteBackupData(int dramaId, int episodeId, int chapterId, int slot = 1)
+    public void DeleteBackupData(int dramaId, int episodeId, int chapterId, int slot = DEFAULT_SAVE_SLOT)
     {
         var path = ToBackupPath(dramaId, episodeId, chapterId, slot);
         if (FileIOManager.Instance.Exists(path))

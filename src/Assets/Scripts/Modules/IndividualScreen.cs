@@ -272,7 +272,7 @@ namespace QuavoTo
 				{
 					ScreenFade(MAIN_MENU_SCREEN, false, () => {
 						DramaMasterData dramaMData = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
-						GameManager.Instance.RequestGameStart(dramaMData.DramaId, dramaMData.EpisodeList.First().EpisodeId, 1);
+						GameManager.Instance.RequestGameStart(dramaMData.DramaId, dramaMData.EpisodeList.First().EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
 					});
 				};
 
@@ -289,9 +289,9 @@ namespace QuavoTo
 				DramaMasterData dramaMData = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
 				EpisodeMasterData episodeMData = MasterDataManager.Instance.GetEpisodeMasterData(episodeId);
 				Debug.LogFormat("emd.EpisodeId:{0}", episodeMData);
-				if (GameManager.Instance.ExistsSaveData(dramaMData.DramaId, episodeMData.EpisodeId, 1))
+				if (GameManager.Instance.ExistsSaveData(dramaMData.DramaId, episodeMData.EpisodeId, GameManager.DEFAULT_SAVE_SLOT))
 				{
-					UserSaveData userSaveDatum = GameManager.Instance.LoadSaveData(dramaMData.DramaId, episodeMData.EpisodeId, 1);
+					UserSaveData userSaveDatum = GameManager.Instance.LoadSaveData(dramaMData.DramaId, episodeMData.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
 					if (userSaveDatum != null)
 					{
 						GNUIBase loading = GlobalSceneManager.ShowLoading(true);
@@ -333,7 +333,7 @@ namespace QuavoTo
 		private void ContinueGame()
 		{
 			DramaMasterData dramaMData = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
-			GameManager.Instance.RequestGameStart(dramaMData.DramaId, dramaMData.EpisodeList.First().EpisodeId, 1);
+			GameManager.Instance.RequestGameStart(dramaMData.DramaId, dramaMData.EpisodeList.First().EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
 		}
 
 		void SetResolution()

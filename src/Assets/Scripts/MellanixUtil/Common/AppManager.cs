@@ -221,7 +221,7 @@ namespace QuavoTo
                 else
                 {
                     var dramaMasterData = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
-                    GameManager.Instance.RequestGameStart(dramaMasterData.DramaId, dramaMasterData.EpisodeList.First().EpisodeId, 1);
+                    GameManager.Instance.RequestGameStart(dramaMasterData.DramaId, dramaMasterData.EpisodeList.First().EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                 }
             }
         }

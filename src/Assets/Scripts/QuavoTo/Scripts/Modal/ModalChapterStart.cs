@@ -78,7 +78,7 @@ namespace QuavoTo
                 if (emd != null)
                 {
                     var last_chapter = 1;
-                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                     if (saveData != null)
                     {
                         last_chapter = saveData.ChapterId;
@@ -157,8 +157,8 @@ namespace QuavoTo
                 if (dmd != null && emd != null)
                 {
                     var last_chapter = 1;
-                    var saveSlot = 1;
-                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                    var saveSlot = GameManager.DEFAULT_SAVE_SLOT;
+                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                     if (saveData != null)
                     {
                         last_chapter = saveData.ChapterId;
@@ -194,8 +194,8 @@ namespace QuavoTo
             if (dmd != null && emd != null)
             {
                 var chapterId = 1;
-                var saveSlot = 1;
-                var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                var saveSlot = GameManager.DEFAULT_SAVE_SLOT;
+                var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                 if (saveData != null)
                 {
                     chapterId = saveData.ChapterId;

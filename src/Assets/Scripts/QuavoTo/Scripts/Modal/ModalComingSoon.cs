@@ -32,7 +32,7 @@ namespace QuavoTo
                 {
 
                     var last_chapter = 1;
-                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                     if (saveData != null)
                     {
                         last_chapter = saveData.ChapterId;
@@ -108,8 +108,8 @@ namespace QuavoTo
                 if (dmd != null && emd != null)
                 {
                     var chapterId = 1;
-                    var saveSlot = 1;
-                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                    var saveSlot = GameManager.DEFAULT_SAVE_SLOT;
+                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                     if (saveData != null)
                     {
                         chapterId = saveData.ChapterId;
