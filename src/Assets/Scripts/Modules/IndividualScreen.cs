@@ -227,7 +227,7 @@ namespace QuavoTo
 
 		private void PlayVideo(string videoPath, Action OnFinish = null)
 		{
-			videoPlayer = UICamera.gameObject.AddComponent<VideoPlayer>() as VideoPlayer;
+			videoPlayer = UICamera.gameObject.AddComponent<VideoPlayer>();
 			videoPlayer.clip = Resources.Load(videoPath, typeof(VideoClip)) as VideoClip;
 			if (videoPlayer.clip == null)
 			{

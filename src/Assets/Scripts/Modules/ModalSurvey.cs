@@ -84,7 +84,7 @@ namespace QuavoTo
         {
 			if (itemList.ContainsKey(name))
 				return;
-			Transform t = Instantiate(m_baseItem, new Vector3(), Quaternion.identity, m_content) as Transform;
+			Transform t = Instantiate(m_baseItem, new Vector3(), Quaternion.identity, m_content);
 
 			t.Child<Text>(ITEM_LABEL).text = label;
 

@@ -109,11 +109,11 @@ namespace QuavoTo
 				WebView.SetVisibility(false);
 				iTween.ScaleTo(Mirror.gameObject, iTween.Hash("scale", Vector3.zero, "time", 0.5f, "oncomplete", (Action)(() => {
 					string url = "http://localhost:8000/newscont/"+mess[1] + "/content.html";
-					OnLoadEvents.Add(url, (Action) (() => {
+					OnLoadEvents.Add(url, () => {
 						iTween.ScaleTo(Mirror.gameObject, iTween.Hash("scale", Vector3.one, "time", 0.5f, "oncomplete", (Action)(() => {
 							WebView.SetVisibility(true);
 						})));
-					}));
+					});
 					WebView.LoadURL(url);
 				})));
 			}

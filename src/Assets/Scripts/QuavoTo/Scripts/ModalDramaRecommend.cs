@@ -159,11 +159,11 @@ namespace QuavoTo
 	    {
 	        if(GameManager.Instance.IsInGame)
 	        {
-	            return GameUIManager.ShowModal<ModalDramaRecommend>(ModalName.MODAL_DRAMA_RECOMMEND).GetComponent<ModalDramaRecommend>() as ModalDramaRecommend;
+	            return GameUIManager.ShowModal<ModalDramaRecommend>(ModalName.MODAL_DRAMA_RECOMMEND).GetComponent<ModalDramaRecommend>();
 	        }
 	        else
 	        {
-	            return UIManager.ShowModal<ModalDramaRecommend>(ModalName.MODAL_DRAMA_RECOMMEND).GetComponent<ModalDramaRecommend>() as ModalDramaRecommend;
+	            return UIManager.ShowModal<ModalDramaRecommend>(ModalName.MODAL_DRAMA_RECOMMEND).GetComponent<ModalDramaRecommend>();
 	        }
 	    }
 	}
