@@ -88,17 +88,17 @@ namespace QuavoTo
 
 			t.Child<Text>(ITEM_LABEL).text = label;
 
-			t.GetComponentsInChildren<Toggle>(true).ForEach(t2 => {
-				t2.name = name;
+			t.GetComponentsInChildren<Toggle>(true).ForEach(toggle => {
+				toggle.name = name;
 				
 				EventTrigger.Entry entry = new EventTrigger.Entry();
 				entry.eventID = EventTriggerType.PointerClick;
 
 				entry.callback.AddListener((x) => {
-					OnChange(t2);
+					OnChange(toggle);
 				});
 
-				t2.gameObject.AddComponent<EventTrigger>().triggers.Add(entry);
+				toggle.gameObject.AddComponent<EventTrigger>().triggers.Add(entry);
 			});
 
 			itemList.Add(name, 0);

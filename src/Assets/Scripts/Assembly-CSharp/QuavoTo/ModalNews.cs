@@ -104,11 +104,11 @@ namespace QuavoTo
 
 		void OnCall(string message)
 		{
-			string[] mess = message.Split(':');
-			if (mess[0] == "openNotice") {
+			string[] parts = message.Split(':');
+			if (parts[0] == "openNotice") {
 				WebView.SetVisibility(false);
 				iTween.ScaleTo(Mirror.gameObject, iTween.Hash("scale", Vector3.zero, "time", 0.5f, "oncomplete", (Action)(() => {
-					string url = "http://localhost:8000/newscont/"+mess[1] + "/content.html";
+					string url = "http://localhost:8000/newscont/"+parts[1] + "/content.html";
 					OnLoadEvents.Add(url, () => {
 						iTween.ScaleTo(Mirror.gameObject, iTween.Hash("scale", Vector3.one, "time", 0.5f, "oncomplete", (Action)(() => {
 							WebView.SetVisibility(true);

@@ -190,9 +190,9 @@ namespace QuavoTo
             if (!player.clip) { return; }
 
             var group = SingletonMonoBehaviour<AudioManager>.Instance.groups.Find(g => g.groupType == AudioGroup.GroupType.MOVIE);
-            var a = group.createChannel(player.clip.name, null);
-            player.SetTargetAudioSource(0, a.source);
-            group.StopDelay(a, (float) player.clip.length);
+            var channel = group.createChannel(player.clip.name, null);
+            player.SetTargetAudioSource(0, channel.source);
+            group.StopDelay(channel, (float) player.clip.length);
         }
     }
 
@@ -226,15 +226,15 @@ namespace QuavoTo
 
         public AudioChannel createChannel(string name, AudioClip clip)
         {
-            var a = gameObject.AddComponent<AudioSource>();
+            var source = gameObject.AddComponent<AudioSource>();
 
             if (clip)
             {
-                a.clip = clip;
+                source.clip = clip;
             }
-            a.outputAudioMixerGroup = SingletonMonoBehaviour<AudioManager>.Instance.mixer.FindMatchingGroups(groupType.ToString()).First();
+            source.outputAudioMixerGroup = SingletonMonoBehaviour<AudioManager>.Instance.mixer.FindMatchingGroups(groupType.ToString()).First();
 
-            var channel = new AudioChannel(name, a);
+            var channel = new AudioChannel(name, source);
             channels.Add(channel);
             return channel;
         }

@@ -110,23 +110,23 @@ namespace QuavoTo
 
 	        Func<string, bool> validate = (value) =>
 	        {
-	            int nVal;
-	            if(!int.TryParse(value, out nVal))
+	            int amount;
+	            if(!int.TryParse(value, out amount))
 	            {
 	                return false;
 	            }
-	            return nVal > 0;
+	            return amount > 0;
 	        };
 	        AddLine();
 	        Action<string> cbRubyOK = (value) =>
 	        {
-	            int nVal;
-	            if(int.TryParse(value, out nVal))
+	            int amount;
+	            if(int.TryParse(value, out amount))
 	            {
 	                var loading = GlobalSceneManager.ShowLoading();
 	                ApiManager.Instance.RequestDebugAssetGrant(
 	                    (int)ConstValues.UserItemIdType.KIRA_STAR,
-	                    nVal,
+	                    amount,
 	                    () => {
 	                        if(loading != null)
 	                        {
@@ -165,13 +165,13 @@ namespace QuavoTo
 	        AddLine();
 	        Action<string> cbTicketOK = (value) =>
 	        {
-	            int nVal;
-	            if(int.TryParse(value, out nVal))
+	            int amount;
+	            if(int.TryParse(value, out amount))
 	            {
 	                var loading = GlobalSceneManager.ShowLoading();
 	                ApiManager.Instance.RequestDebugAssetGrant(
 	                    (int)ConstValues.UserItemIdType.TICKET,
-	                    nVal,
+	                    amount,
 	                    () => {
 	                        if(loading != null)
 	                        {
