@@ -1188,9 +1188,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 	{
         float minSpeed = Mathf.InverseLerp(3f, 1f, SingletonMonoBehaviour<GameManager>.Instance.AutoModeWaitMin);
         float charSpeed = Mathf.InverseLerp(0.05f, 0.01f, SingletonMonoBehaviour<GameManager>.Instance.AutoModeWaitPerChar);
-		float speed = (minSpeed + charSpeed) / 2.0f;
-
-		return speed;
+		return (minSpeed + charSpeed) / 2.0f;
 	}
 
 	public void AutoNormal()
@@ -1368,92 +1366,78 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
     // バックアップ格納パスを返す
 	public static string BackupPath()
 	{
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             FileIOManager.PersistentDataPath,
             USER_SAVE_DATA_ROOT, 
             USER_SAVE_BACKUP_DIRECTORY
         });
-
-		return dataPath;
 	}
 
     // バックアップパスを返す
     public static string ToBackupPath(int dramaId, int episodeId, int chapterId, int slot)
     {
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             ToBackupDirectory(dramaId, episodeId),
             chapterId.ToString(),
             slot.ToString()
         });
-
-        return dataPath;
     }
     // ドラマバックアップ格納ディレクトリパスを返す
     public static string ToBackupDirectory(int dramaId, int episodeId)
     {
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             BackupPath(),
             dramaId.ToString(),
             episodeId.ToString()
         });
-
-        return dataPath;
     }
 
     // セーブデータ格納パスを返す
 	public static string SaveDataPath()
 	{
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             FileIOManager.PersistentDataPath,
             USER_SAVE_DATA_ROOT, 
             USER_EPISODE_SAVE_DATA_DIRECTORY
         });
-
-		return dataPath;
 	}
 
     // セーブデータパスを返す
     public static string ToSaveDataPath(int dramaId, int episodeId, int slot)
     {
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             SaveDataPath(),
             dramaId.ToString(),
             episodeId.ToString(),
             slot.ToString()
         });
-
-        return dataPath;
     }
 
 
     // ドラマごとのセーブデータ格納パスを返す
 	public static string DramaSaveDataPath()
 	{
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             FileIOManager.PersistentDataPath,
             USER_SAVE_DATA_ROOT, 
             USER_DRAMA_SAVE_DATA_DIRECTORY
         });
-
-		return dataPath;
 	}
 
     // ドラマごとのセーブデータパスを返す
     public static string ToDramaSaveDataPath(int dramaId)
     {
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             DramaSaveDataPath(),
             dramaId.ToString(),
         });
-
-        return dataPath;
     }
 
 
@@ -1698,40 +1682,34 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 	// Manifestに記録されたHash値からダウンロードしたアセットへのアクセスパスを返す
 	public static string ToDramaAssetPath(string fileName)
 	{
-        var dataPath = FileUtil.CombinePath(new string[] { 
+        return FileUtil.CombinePath(new string[] { 
             FileIOManager.TemporaryCachePath, 
             DRAMA_ASSET_DIRECTORY, 
             GameManager.Instance.Engine.Manifest.PackageName,
             fileName 
         });
-
-		return dataPath;
 	}
 
     // Manifestに記録されたHash値からダウンロードしたアセットへのアクセスパスを返す
 	public static string ToDramaAssetPath(string fileName, string packageName)
 	{
-        var dataPath = FileUtil.CombinePath(new string[] { 
+        return FileUtil.CombinePath(new string[] { 
             FileIOManager.TemporaryCachePath, 
             DRAMA_ASSET_DIRECTORY, 
             packageName,
             fileName 
         });
-
-		return dataPath;
 	}
 
 	// DownloadマネージャーでのキャッシュもしくはAA取得の場合のmanifestsのパスを返す
 	public string GetDramaManifestPath(string packageName, string hash)
 	{
-        var dataPath = FileUtil.CombinePath(new string[] { 
+        return FileUtil.CombinePath(new string[] { 
             FileIOManager.TemporaryCachePath, 
             DRAMA_MANIFEST_DIRECTORY, 
             packageName,
             hash 
         });
-
-        return dataPath;
 	}
 
 

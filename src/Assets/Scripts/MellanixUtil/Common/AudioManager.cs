@@ -68,9 +68,7 @@ namespace QuavoTo
 
         public static float DecibelToLinear(float dB)
         {
-            float linear = Mathf.Pow(10.0f, dB / 20.0f);
-
-            return linear;
+            return Mathf.Pow(10.0f, dB / 20.0f);
         }
 
         public static AudioChannel getChannel(AudioGroup.GroupType groupType, string channelName) {
