@@ -102,7 +102,7 @@ namespace QuavoTo
 				OnOk();
 			});
 
-			m_title = gameObject.GetComponentsInChildren<Text>(true).First(e => e.name == "m_title");;
+			m_title = gameObject.GetComponentsInChildren<Text>(true).First(e => e.name == "m_title");
 			m_message = gameObject.GetComponentsInChildren<Text> (true).First (e => e.name == "m_message");
 			m_inputField = gameObject.GetComponentsInChildren<InputField> (true).First (e => e.name == "m_inputField");
 		}
