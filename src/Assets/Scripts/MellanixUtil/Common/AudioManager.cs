@@ -37,12 +37,12 @@ namespace QuavoTo
             mixer = Resources.Load(DEFAULT_MIXER) as AudioMixer;
 
             //Groups
-            Array.ForEach(System.Enum.GetNames(typeof(AudioGroup.GroupType)), mName =>
+            Array.ForEach(System.Enum.GetNames(typeof(AudioGroup.GroupType)), groupName =>
             {
                 var g = new GameObject();
-                g.name = mName;
+                g.name = groupName;
                 g.transform.parent = transform;
-                groups.Add(g.AddComponent<AudioGroup>().setType((AudioGroup.GroupType)Enum.Parse(typeof(AudioGroup.GroupType), mName)));
+                groups.Add(g.AddComponent<AudioGroup>().setType((AudioGroup.GroupType)Enum.Parse(typeof(AudioGroup.GroupType), groupName)));
             });
 
         }
