@@ -6,6 +6,7 @@ using System.IO;
 using UnityEngine;
 using MsgPack;
 using GameClient;
+using GameStyle;
 
 using QuavoTo.V1;
 
@@ -549,9 +550,9 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 		if (assets.Count > 0)
 		{
             float _startTime = Time.realtimeSinceStartup;
-			var co2 = new CoroutineWithData(this, DownloadAssetManifests(assets));
-			yield return co2.Coroutine;
-            if (!co2.IsSuccess)
+			var downloadCo = new CoroutineWithData(this, DownloadAssetManifests(assets));
+			yield return downloadCo.Coroutine;
+            if (!downloadCo.IsSuccess)
             {
                 yield return "failed";
                 yield break;
@@ -576,7 +577,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
         {
             foreach(var episode in LoadedDramaData.EpisodeList)
             {
-                if (episode.EpisodeTypeId == 1)
+                if (episode.EpisodeTypeId == (int)GameStyleMasterDefine.EPISODE_TYPE.MAIN_STORY)
                 {
                     var url = episode.GetUrl(6);
 
@@ -599,9 +600,9 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
             {
 				if (int.Parse(engine.Manifest.Engine.Version) == 1)
 				{
-					var co3 = new CoroutineWithData(this, StartGameV1(scriptAsset));
-					yield return co3.Coroutine;
-					if (!co3.IsSuccess)
+					var startCo = new CoroutineWithData(this, StartGameV1(scriptAsset));
+					yield return startCo.Coroutine;
+					if (!startCo.IsSuccess)
 					{
 						yield return "failed";
 						yield break;
@@ -727,7 +728,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 
             if (isSuccess)
 			{
-                bool isDesrialize = true;
+                bool isDeserialized = true;
 				try
 				{
                     byte[] bytes = File.ReadAllBytes(manifestPath);
@@ -755,12 +756,12 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 				}
 				catch (Exception)
 				{
-                    isDesrialize = false;
+                    isDeserialized = false;
 					// ファイル消して
 					FileIOManager.Instance.Delete(manifestPath);
 				}
 
-                if (isDesrialize)
+                if (isDeserialized)
                 {
                     yield return null;
                 }
@@ -981,7 +982,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
                                 message = MasterDataManager.Instance.I18N ("PROLOGUE_END_MESSAGE");
                                 GameUIManager.Instance.OpenPopupConfirm(null, message, () =>
                                 {
-                                    if ( LoadedDramaData.EpisodeList.Any(ep => ep.EpisodeTypeId == 1))
+                                    if ( LoadedDramaData.EpisodeList.Any(ep => ep.EpisodeTypeId == (int)GameStyleMasterDefine.EPISODE_TYPE.MAIN_STORY))
                                     {
                                         GameUIManager.ShowModal (ModalName.MODAL_EPISODE_SELECT, null,
                                             (IDictionary<string,object> data ) =>
@@ -996,7 +997,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
                             },
                             ()=>
                             {
-                                if ( LoadedDramaData.EpisodeList.Any(ep => ep.EpisodeTypeId == 1))
+                                if ( LoadedDramaData.EpisodeList.Any(ep => ep.EpisodeTypeId == (int)GameStyleMasterDefine.EPISODE_TYPE.MAIN_STORY))
                                 {
                                     GameUIManager.ShowModal (ModalName.MODAL_EPISODE_SELECT, null,
                                         (IDictionary<string,object> data ) =>
@@ -1043,7 +1044,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 			ApiManager.Instance.RequestStoryEnd (LoadedSaveData,
 				() => 
 				{
-					GameManager.Instance.RequestGameStart(LoadedSaveData.DramaId, LoadedSaveData.EpisodeId, 1);
+					GameManager.Instance.RequestGameStart(LoadedSaveData.DramaId, LoadedSaveData.EpisodeId, DEFAULT_SAVE_SLOT);
 				},EndChapter);
 		}
 	}
@@ -1187,9 +1188,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 	{
         float minSpeed = Mathf.InverseLerp(3f, 1f, SingletonMonoBehaviour<GameManager>.Instance.AutoModeWaitMin);
         float charSpeed = Mathf.InverseLerp(0.05f, 0.01f, SingletonMonoBehaviour<GameManager>.Instance.AutoModeWaitPerChar);
-		float speed = (minSpeed + charSpeed) / 2.0f;
-
-		return speed;
+		return (minSpeed + charSpeed) / 2.0f;
 	}
 
 	public void AutoNormal()
@@ -1275,11 +1274,11 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
         }
 
 		string buffer = string.Empty;
-		foreach (var iD in historyTextIDs)
+		foreach (var textId in historyTextIDs)
 		{
             foreach (var t in ActiveThread.Commands)
             {
-                if (t.Id != iD) { continue; }
+                if (t.Id != textId) { continue; }
                 // AddContentCommandのみ
                 if (t.GetType() != typeof(ContentCommand)) { continue; }
 
@@ -1367,92 +1366,78 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
     // バックアップ格納パスを返す
 	public static string BackupPath()
 	{
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             FileIOManager.PersistentDataPath,
             USER_SAVE_DATA_ROOT, 
             USER_SAVE_BACKUP_DIRECTORY
         });
-
-		return dataPath;
 	}
 
     // バックアップパスを返す
     public static string ToBackupPath(int dramaId, int episodeId, int chapterId, int slot)
     {
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             ToBackupDirectory(dramaId, episodeId),
             chapterId.ToString(),
             slot.ToString()
         });
-
-        return dataPath;
     }
     // ドラマバックアップ格納ディレクトリパスを返す
     public static string ToBackupDirectory(int dramaId, int episodeId)
     {
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             BackupPath(),
             dramaId.ToString(),
             episodeId.ToString()
         });
-
-        return dataPath;
     }
 
     // セーブデータ格納パスを返す
 	public static string SaveDataPath()
 	{
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             FileIOManager.PersistentDataPath,
             USER_SAVE_DATA_ROOT, 
             USER_EPISODE_SAVE_DATA_DIRECTORY
         });
-
-		return dataPath;
 	}
 
     // セーブデータパスを返す
     public static string ToSaveDataPath(int dramaId, int episodeId, int slot)
     {
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             SaveDataPath(),
             dramaId.ToString(),
             episodeId.ToString(),
             slot.ToString()
         });
-
-        return dataPath;
     }
 
 
     // ドラマごとのセーブデータ格納パスを返す
 	public static string DramaSaveDataPath()
 	{
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             FileIOManager.PersistentDataPath,
             USER_SAVE_DATA_ROOT, 
             USER_DRAMA_SAVE_DATA_DIRECTORY
         });
-
-		return dataPath;
 	}
 
     // ドラマごとのセーブデータパスを返す
     public static string ToDramaSaveDataPath(int dramaId)
     {
-        var dataPath = FileUtil.CombinePath(new string[]
+        return FileUtil.CombinePath(new string[]
         {
             DramaSaveDataPath(),
             dramaId.ToString(),
         });
-
-        return dataPath;
     }
 
 
@@ -1462,7 +1447,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
     // バックアップデータ
     // ------------------------------------------------------------------
     // バックアップデータが存在するか
-    public bool ExistsBackupData(int dramaId, int episodeId, int chapterId, int slot = 1)
+    public bool ExistsBackupData(int dramaId, int episodeId, int chapterId, int slot = DEFAULT_SAVE_SLOT)
     {
         var path = ToBackupPath(dramaId, episodeId, chapterId, slot);
         var data = new UserSaveData(path);
@@ -1483,7 +1468,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 
 
     // 指定チャプター情報に該当するセーブデータに情報を上書きしセーブを保存
-    public bool CopyBackupToSaveIfExists(int dramaId, int episodeId, int chapterId, int slot = 1)
+    public bool CopyBackupToSaveIfExists(int dramaId, int episodeId, int chapterId, int slot = DEFAULT_SAVE_SLOT)
     {
         var path = ToBackupPath(dramaId, episodeId, chapterId, slot);
         var data = new UserSaveData(path);
@@ -1508,7 +1493,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 
 
     // ドラマのバックアップを削除
-    public void DeleteBackupData(int dramaId, int episodeId, int slot = 1)
+    public void DeleteBackupData(int dramaId, int episodeId, int slot = DEFAULT_SAVE_SLOT)
     {
         var directoryPath = ToBackupDirectory(dramaId, episodeId);
         if (!Directory.Exists(directoryPath))
@@ -1526,7 +1511,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
         Directory.Delete(directoryPath, false);
     }
     // ドラマのバックアップを削除
-    public void DeleteBackupData(int dramaId, int episodeId, int chapterId, int slot = 1)
+    public void DeleteBackupData(int dramaId, int episodeId, int chapterId, int slot = DEFAULT_SAVE_SLOT)
     {
         var path = ToBackupPath(dramaId, episodeId, chapterId, slot);
         if (FileIOManager.Instance.Exists(path))
@@ -1697,40 +1682,34 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 	// Manifestに記録されたHash値からダウンロードしたアセットへのアクセスパスを返す
 	public static string ToDramaAssetPath(string fileName)
 	{
-        var dataPath = FileUtil.CombinePath(new string[] { 
+        return FileUtil.CombinePath(new string[] { 
             FileIOManager.TemporaryCachePath, 
             DRAMA_ASSET_DIRECTORY, 
             GameManager.Instance.Engine.Manifest.PackageName,
             fileName 
         });
-
-		return dataPath;
 	}
 
     // Manifestに記録されたHash値からダウンロードしたアセットへのアクセスパスを返す
 	public static string ToDramaAssetPath(string fileName, string packageName)
 	{
-        var dataPath = FileUtil.CombinePath(new string[] { 
+        return FileUtil.CombinePath(new string[] { 
             FileIOManager.TemporaryCachePath, 
             DRAMA_ASSET_DIRECTORY, 
             packageName,
             fileName 
         });
-
-		return dataPath;
 	}
 
 	// DownloadマネージャーでのキャッシュもしくはAA取得の場合のmanifestsのパスを返す
 	public string GetDramaManifestPath(string packageName, string hash)
 	{
-        var dataPath = FileUtil.CombinePath(new string[] { 
+        return FileUtil.CombinePath(new string[] { 
             FileIOManager.TemporaryCachePath, 
             DRAMA_MANIFEST_DIRECTORY, 
             packageName,
             hash 
         });
-
-        return dataPath;
 	}
 
 
@@ -1754,12 +1733,12 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 			if (DebugManager.Instance.ExportCurrentDrama)
 			{
 				var assets = Engine.Manifest.GetAssets();
-				foreach (var asset2 in assets)
+				foreach (var manifestAsset in assets)
 				{
-					string path = ToDramaAssetPath(asset2.Hash, LoadedDramaData.PackageName);
-					if (File.Exists(path) && !DebugManager.Instance.IsOverridable(LoadedDramaData.PackageName, asset2.Path))
+					string path = ToDramaAssetPath(manifestAsset.Hash, LoadedDramaData.PackageName);
+					if (File.Exists(path) && !DebugManager.Instance.IsOverridable(LoadedDramaData.PackageName, manifestAsset.Path))
 					{
-						string exportPath = DebugManager.Instance.getOverridablePath(LoadedDramaData.PackageName, asset2.Path);
+						string exportPath = DebugManager.Instance.getOverridablePath(LoadedDramaData.PackageName, manifestAsset.Path);
 						FileUtil.CreateDirectoryIfNotExist(exportPath);
 						File.Copy(path, exportPath);
 					}

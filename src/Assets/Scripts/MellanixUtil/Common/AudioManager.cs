@@ -37,12 +37,12 @@ namespace QuavoTo
             mixer = Resources.Load(DEFAULT_MIXER) as AudioMixer;
 
             //Groups
-            Array.ForEach(System.Enum.GetNames(typeof(AudioGroup.GroupType)), mName =>
+            Array.ForEach(System.Enum.GetNames(typeof(AudioGroup.GroupType)), groupName =>
             {
                 var g = new GameObject();
-                g.name = mName;
+                g.name = groupName;
                 g.transform.parent = transform;
-                groups.Add(g.AddComponent<AudioGroup>().setType((AudioGroup.GroupType)Enum.Parse(typeof(AudioGroup.GroupType), mName)));
+                groups.Add(g.AddComponent<AudioGroup>().setType((AudioGroup.GroupType)Enum.Parse(typeof(AudioGroup.GroupType), groupName)));
             });
 
         }
@@ -68,9 +68,7 @@ namespace QuavoTo
 
         public static float DecibelToLinear(float dB)
         {
-            float linear = Mathf.Pow(10.0f, dB / 20.0f);
-
-            return linear;
+            return Mathf.Pow(10.0f, dB / 20.0f);
         }
 
         public static AudioChannel getChannel(AudioGroup.GroupType groupType, string channelName) {
@@ -190,9 +188,9 @@ namespace QuavoTo
             if (!player.clip) { return; }
 
             var group = SingletonMonoBehaviour<AudioManager>.Instance.groups.Find(g => g.groupType == AudioGroup.GroupType.MOVIE);
-            var a = group.createChannel(player.clip.name, null);
-            player.SetTargetAudioSource(0, a.source);
-            group.StopDelay(a, (float) player.clip.length);
+            var channel = group.createChannel(player.clip.name, null);
+            player.SetTargetAudioSource(0, channel.source);
+            group.StopDelay(channel, (float) player.clip.length);
         }
     }
 
@@ -226,15 +224,15 @@ namespace QuavoTo
 
         public AudioChannel createChannel(string name, AudioClip clip)
         {
-            var a = gameObject.AddComponent<AudioSource>();
+            var source = gameObject.AddComponent<AudioSource>();
 
             if (clip)
             {
-                a.clip = clip;
+                source.clip = clip;
             }
-            a.outputAudioMixerGroup = SingletonMonoBehaviour<AudioManager>.Instance.mixer.FindMatchingGroups(groupType.ToString()).First();
+            source.outputAudioMixerGroup = SingletonMonoBehaviour<AudioManager>.Instance.mixer.FindMatchingGroups(groupType.ToString()).First();
 
-            var channel = new AudioChannel(name, a);
+            var channel = new AudioChannel(name, source);
             channels.Add(channel);
             return channel;
         }
