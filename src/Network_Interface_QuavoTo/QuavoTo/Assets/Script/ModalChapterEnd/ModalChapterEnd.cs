@@ -118,8 +118,8 @@ namespace QuavoTo
                     {
                         // get chapter current has play
                         int chapterId = 1; // default start at chapter 1
-                        int saveSlot = 1;
-                        UserSaveData saveData = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                        int saveSlot = GameManager.DEFAULT_SAVE_SLOT;
+                        UserSaveData saveData = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                         if (saveData != null)
                         {
                             chapterId = saveData.ChapterId;
