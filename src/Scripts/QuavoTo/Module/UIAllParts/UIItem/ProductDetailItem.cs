@@ -70,7 +70,7 @@ namespace QuavoTo
 			var prologueId =dmd.PrologueEpisodeId;
 			var episode = SingletonMonoBehaviour<MasterDataManager>.Instance.GetEpisodeMasterData(prologueId);
 			var chapterNum = 1;
-			if(SingletonMonoBehaviour<GameManager>.Instance.ExistsSaveData(dmd.DramaId, episode.EpisodeId, 1))
+			if(SingletonMonoBehaviour<GameManager>.Instance.ExistsSaveData(dmd.DramaId, episode.EpisodeId, GameManager.DEFAULT_SAVE_SLOT))
 			{
                 if(SingletonMonoBehaviour<GameManager>.Instance.IsInGame && SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData.EpisodeId == prologueId)
                 {
@@ -81,7 +81,7 @@ namespace QuavoTo
    		                this.OnStartPrologue();
                     }
                 }
-				var userSaveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, episode.EpisodeId, 1);
+				var userSaveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, episode.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
 		        StartButton.GetComponentInChildren<Text>().text = SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("BUTTON_RESUME");
 		        
 		        if(userSaveData != null)
@@ -103,7 +103,7 @@ namespace QuavoTo
 		public void OnStartPrologue()
 		{
 			var dmd = (DramaMasterData)Data["DramaMasterData"];
-			SingletonMonoBehaviour<GameManager>.Instance.RequestGameStart(dmd.DramaId, dmd.PrologueEpisodeId, 1);
+			SingletonMonoBehaviour<GameManager>.Instance.RequestGameStart(dmd.DramaId, dmd.PrologueEpisodeId, GameManager.DEFAULT_SAVE_SLOT);
 		}
 	}
 }

@@ -41,11 +41,11 @@ namespace QuavoTo
 			if(Data != null && Data.ContainsKey("DramaMasterData"))
 			{
 				var dmd = (DramaMasterData)Data["DramaMasterData"];
-				var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, dmd.PrologueEpisodeId, 1);
+				var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, dmd.PrologueEpisodeId, GameManager.DEFAULT_SAVE_SLOT);
 				FirebaseManager.LogFirstDrama (dmd.DramaId);
 				//章..1 or 前回のセーブデータからチャプターを取得
 				var chapterId = 1;
-				var saveSlot = 1;
+				var saveSlot = GameManager.DEFAULT_SAVE_SLOT;
 				if(saveData != null)
 				{
 					chapterId = saveData.ChapterId;
