@@ -72,7 +72,7 @@ namespace QuavoTo
 
             int chapter_num = 1;
 
-            if (GameManager.Instance.ExistsSaveData(dmd.DramaId, emd.EpisodeId, 1))
+            if (GameManager.Instance.ExistsSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT))
             {
                 if (GameManager.Instance.IsInGame && GameManager.Instance.LoadedSaveData.EpisodeId == emd.EpisodeId)
                 {
@@ -82,7 +82,7 @@ namespace QuavoTo
                         StartEpisode();
                     }
                 }
-                UserSaveData saveData = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                UserSaveData saveData = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
 
                 string resumeText = MasterDataManager.Instance.I18N("BUTTON_RESUME");
                 StartButton.GetComponentInChildren<Text>().text = resumeText;
@@ -105,7 +105,7 @@ namespace QuavoTo
         public void StartEpisode()
         {
             EpisodeMasterData emd = (EpisodeMasterData)Data["EpisodeMasterData"];
-            GameManager.Instance.RequestGameStart(emd.DramaId, emd.EpisodeId, 1);
+            GameManager.Instance.RequestGameStart(emd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
 
         }
 

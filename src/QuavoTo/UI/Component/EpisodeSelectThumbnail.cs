@@ -38,10 +38,10 @@ namespace QuavoTo
             DramaMasterData dmd = MasterDataManager.Instance.GetDramaMasterData(emd.DramaId);
             
             
-            UserSaveData saveData = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, 1);
+            UserSaveData saveData = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
 
             int chapterId = 1;
-            int saveSlot = 1;
+            int saveSlot = GameManager.DEFAULT_SAVE_SLOT;
             if (saveData != null)
             {
                 chapterId = saveData.ChapterId;
