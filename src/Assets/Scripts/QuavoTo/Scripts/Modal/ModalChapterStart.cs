@@ -158,7 +158,7 @@ namespace QuavoTo
                 {
                     var last_chapter = 1;
                     var saveSlot = GameManager.DEFAULT_SAVE_SLOT;
-                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
+                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, saveSlot);
                     if (saveData != null)
                     {
                         last_chapter = saveData.ChapterId;
@@ -195,7 +195,7 @@ namespace QuavoTo
             {
                 var chapterId = 1;
                 var saveSlot = GameManager.DEFAULT_SAVE_SLOT;
-                var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
+                var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, saveSlot);
                 if (saveData != null)
                 {
                     chapterId = saveData.ChapterId;

@@ -109,7 +109,7 @@ namespace QuavoTo
                 {
                     var chapterId = 1;
                     var saveSlot = GameManager.DEFAULT_SAVE_SLOT;
-                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
+                    var saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, saveSlot);
                     if (saveData != null)
                     {
                         chapterId = saveData.ChapterId;

@@ -163,7 +163,7 @@ namespace QuavoTo
                     // get chapter current has play
                     int chapterId = 1; // default start at chapter 1
                     int saveSlot = GameManager.DEFAULT_SAVE_SLOT;
-                    UserSaveData saveData = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
+                    UserSaveData saveData = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, saveSlot);
                     if (saveData != null)
                     {
                         chapterId = saveData.ChapterId;
@@ -251,7 +251,7 @@ namespace QuavoTo
                         // get chapter current has play
                         int chapterId = 1; // default start at chapter 1
                         int saveSlot = GameManager.DEFAULT_SAVE_SLOT;
-                        UserSaveData saveData = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
+                        UserSaveData saveData = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, saveSlot);
                         if (saveData != null)
                         {
                             chapterId = saveData.ChapterId;
